@@ -1,0 +1,252 @@
+using System;
+using System.Diagnostics;
+using AddressBook;
+using UIKit;
+using VELSARA.Core.Communication;
+using CoreLocation;
+using CoreTelephony;
+using Foundation;
+using VELSARA.iOS.Util;
+using VELSARA.iOS.AppModel;
+
+
+namespace VELSARA
+{
+	public class Application
+    {
+        public Application()
+		{ 
+		} 
+
+		static void Main (string[] args)
+		{
+		}
+	}
+
+	/// <summary>
+	/// The Objective-C runtime knows this class by the registered name "AppDelegate". Renaming the
+	/// C# class leaves that name unchanged.
+	/// </summary>
+	[Register ("AppDelegate")]
+	public class AppDelegate : UIApplicationDelegate
+    {
+
+
+        public string appName;
+        public string manufaturer;
+        public string model;
+        public string version;
+
+        /// <summary>
+        /// This stays null until FinishedLaunching assigns it. Code that runs during
+        /// MakeKeyAndVisible still sees null.
+        /// </summary>
+        public static AppDelegate current { get; private set; }
+        public CxHttpClient client { get; private set; }
+
+        #region STATIC
+
+        /// <summary>
+        /// These are Unicode Private Use Area code points. They only show as arrows in a font that
+        /// defines them.
+        /// </summary>
+        public const string arrowLeftUnicode = "\ue801";
+        public const string arrowRightUnicode = "\ue802";
+        public const string arrowUpUnicode = "\ue803";
+        public const string arrowDownUnicode = "\ue804";
+
+
+        #endregion
+
+
+        UIWindow window;
+
+        // class-level declarations
+        public override UIWindow Window
+        {
+            get;
+            set;
+        }
+
+
+		public bool isNRDBVersion;
+		public bool performCall;
+		public bool testScramble;
+		public string testMessage;
+		public string prodMessage;
+		public bool showDeveloperPage;
+        public bool overrideGotReception;
+        public bool isFinishedLaunching;
+        public int viewCallAreaBaseHeight;
+        public CTTelephonyNetworkInfo telephonyNetworkInfo;
+        public CTCallCenter callCenter;
+
+        public int networkState;
+
+        public bool appActicatedOccured;
+
+        public int segmentedControlSelection;
+
+        public int newsletterState;
+
+        public bool gpsEventOccured;
+        public bool gpsHeadingEventOccured;
+
+        public bool gotReception;
+        public int gpsCoverage;
+
+        public double gpsAccuracyRequirement;
+
+        public int gpsStoredCoverage;
+
+        public bool storedLocation;
+
+        public bool inCall;
+
+        public double whenToShowCheckAsDirectionLessThanMeters;
+
+        public double highAndLowAccuracyDivider;
+
+        public GPSObject gpsCurrentPositionObject;
+        public GPSObject gpsStoredPositionObject;
+
+        public double northRad;
+
+        public bool gpsStarted;
+
+        public CLLocationManager iPhoneLocationManager;
+        public CLLocation currentLocation;
+        public CLLocation lastLocation;
+        public CLGeocoder geocoder;
+
+        public bool gpsPosFound;
+        public int lastPositionType;
+
+        public CLLocation lastAddressLocation;
+        public double distanceToUpdateAddress;
+        public double distanceToResentPosition;
+
+        public double desiredAccuracy;
+        public double distanceFilter;
+
+        public double inEmergencyCallAccuracy;
+        public double inEmergencyCallFilter;
+
+        public double inBackgroundAccuracy;
+        public double inBackgroundFilter;
+
+        public string myCellphoneNumber;
+        public string emergencyNumberUserDefined;
+        public string emergencyNumberFire;
+        public string ShowCallButtons;
+        public string emergencyNumberPolice;
+        public bool errorOnGPSTrackingShown;
+
+        public ABAddressBook iPhoneAddressBook;
+
+        public bool storeEmergencyNumberToAddressBookGranted;
+
+        public CTCallCenter ctCallCenter;
+        public bool previousInCallState;
+        public bool callEnded;
+
+
+
+        #region LIFECYCLE
+
+        public override void OnActivated(UIApplication application)
+        {
+
+            // This flag only ever goes from false to true, recording that the app has been
+            // activated at least once.
+            if (appActicatedOccured == false)
+            {
+
+                appActicatedOccured = true;
+            }
+        }
+
+        public override void FinishedLaunching(UIApplication application)
+        {
+
+            // A repeated call returns here, so the window is shown and current is assigned only
+            // once.
+            if (isFinishedLaunching)
+                return;
+
+            isFinishedLaunching = true;
+
+            // Window must already be set before this call, otherwise it throws.
+            Window.MakeKeyAndVisible();
+
+
+
+
+            // Concatenating with "" turns the dictionary value into its string form, and a null
+            // value becomes an empty string.
+            version = "" + NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"];
+
+            AppDelegate.current = this;
+
+            DebugUtil.ShowDebugTime("FINISH");
+        }
+
+
+        private void GetVersion()
+        {
+            // This local hides the version field, so the field is never changed by this method.
+            string version = "0.0.0.0";
+
+            try
+            {
+                version = "" + NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"];
+            }
+            catch (Exception e)
+            {
+                // On failure the printed text is the error marker plus the stack trace instead of
+                // a version number.
+                version = "ERROR! " + e.StackTrace;
+            }
+
+            System.Console.WriteLine("Version: " + version);
+        }
+
+
+
+
+
+
+
+
+
+        public override void OnResignActivation(UIApplication application)
+        {
+
+        }
+
+
+        public override void DidEnterBackground(UIApplication application)
+        {
+            DebugUtil.ShowDebugTime("Open DidEnterBackground");
+        }
+
+
+
+        public override void DidRegisterUserNotificationSettings(UIApplication application, UIUserNotificationSettings notificationSettings)
+        {
+            Console.WriteLine("Open DidRegisterUserNotificationSettings.");
+        }
+
+
+        public override void WillEnterForeground(UIApplication application)
+        {
+        }
+
+
+        public override void WillTerminate(UIApplication application)
+        {
+        }
+
+        #endregion
+    }
+}

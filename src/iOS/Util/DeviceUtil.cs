@@ -1,0 +1,14 @@
+namespace VELSARA.iOS.Util
+{
+	using Foundation;
+    using ObjCRuntime;
+    using UIKit;
+    using VELSARA.iOS.AppModel;
+    
+    public class DeviceUtil 
+	{
+		public DeviceUtil() 
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace VELSARA.iOS.Util
+{
+	public class LocalDateUtil
+	{
+		public LocalDateUtil ()
+		{
+		}
+	}
+}
