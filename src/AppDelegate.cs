@@ -20,6 +20,7 @@ namespace VELSARA
 
 		static void Main (string[] args)
 		{
+			UIApplication.Main(args, null, "AppDelegate");
 		}
 	}
 
