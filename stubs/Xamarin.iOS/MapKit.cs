@@ -1,0 +1,97 @@
+// Stand-in for iOS's MapKit framework: a map view that keeps the region it shows and tells when it has drawn it;
+// map points and regions are computed for real.
+using System;
+using System.Threading;
+using CoreGraphics;
+using CoreLocation;
+using UIKit;
+
+namespace MapKit
+{
+	/// <summary>A point of the Web Mercator world, 268435456 points wide and high, as MapKit projects it.</summary>
+	public struct MKMapPoint
+	{
+		const double WorldSize = 268435456;
+
+		public double X { get; set; }
+		public double Y { get; set; }
+
+		public static MKMapPoint FromCoordinate (CLLocationCoordinate2D coordinate)
+		{
+			double sin = Math.Sin (coordinate.Latitude * Math.PI / 180);
+			return new MKMapPoint {
+				X = (coordinate.Longitude + 180) / 360 * WorldSize,
+				Y = (0.5 - Math.Log ((1 + sin) / (1 - sin)) / (4 * Math.PI)) * WorldSize,
+			};
+		}
+	}
+
+	public struct MKCoordinateSpan
+	{
+		public double LatitudeDelta;
+		public double LongitudeDelta;
+
+		public MKCoordinateSpan (double latitudeDelta, double longitudeDelta)
+		{
+			LatitudeDelta = latitudeDelta;
+			LongitudeDelta = longitudeDelta;
+		}
+	}
+
+	public struct MKCoordinateRegion
+	{
+		public CLLocationCoordinate2D Center;
+		public MKCoordinateSpan Span;
+
+		public MKCoordinateRegion (CLLocationCoordinate2D center, MKCoordinateSpan span)
+		{
+			Center = center;
+			Span = span;
+		}
+
+		/// <summary>The region of the sizes given in metres: 111319.49 m a degree of latitude, less by cos(latitude) for longitude.</summary>
+		public static MKCoordinateRegion FromDistance (CLLocationCoordinate2D center, double latitudinalMeters, double longitudinalMeters)
+		{
+			const double metersPerDegree = 111319.49;
+			return new MKCoordinateRegion (center, new MKCoordinateSpan (latitudinalMeters / metersPerDegree,
+				longitudinalMeters / (metersPerDegree * Math.Cos (center.Latitude * Math.PI / 180))));
+		}
+	}
+
+	public class MKDidFinishRenderingMapEventArgs : EventArgs
+	{
+	}
+
+	public class MKMapView : UIView
+	{
+		public MKMapView (CGRect frame) : base (frame)
+		{
+			Render ();
+		}
+
+		public event EventHandler<MKDidFinishRenderingMapEventArgs> DidFinishRenderingMap;
+
+		public MKCoordinateRegion Region { get; private set; }
+		public CLLocationCoordinate2D CenterCoordinate { get { return Region.Center; } }
+
+		public void SetRegion (MKCoordinateRegion region, bool animated)
+		{
+			Region = region;
+			Render ();
+		}
+
+		public void SetCenterCoordinate (CLLocationCoordinate2D coordinate, bool animated)
+		{
+			Region = new MKCoordinateRegion (coordinate, Region.Span);
+			Render ();
+		}
+
+		// The map draws on the main loop once it is made or moved, and then tells that it has finished.
+		void Render ()
+		{
+			var runLoop = SynchronizationContext.Current;
+			if (runLoop != null)
+				runLoop.Post (_ => DidFinishRenderingMap?.Invoke (this, new MKDidFinishRenderingMapEventArgs ()), null);
+		}
+	}
+}
