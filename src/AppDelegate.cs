@@ -45,6 +45,14 @@ namespace VELSARA
         public static AppDelegate current { get; private set; }
         public CxHttpClient client { get; private set; }
 
+        /// <summary>
+        /// The main screen: the root of the window's first tab.
+        /// </summary>
+        public MainViewController MainController
+        {
+            get { return ((UINavigationController)((UITabBarController)Window.RootViewController).ViewControllers[0]).ViewControllers[0] as MainViewController; }
+        }
+
         #region STATIC
 
         /// <summary>

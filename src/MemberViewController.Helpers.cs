@@ -1,0 +1,52 @@
+using MBProgressHUD;
+using UIKit;
+
+namespace VELSARA
+{
+	public partial class MemberViewController
+	{
+		/// <summary>
+		/// The member screen has no picker: what it holds is the address typed into its field, which is kept
+		/// here when the screen goes and given back when it shows again.
+		/// </summary>
+		static string storedEmailOrMobile;
+
+		public override void ViewWillAppear (bool animated)
+		{
+			base.ViewWillAppear (animated);
+			txtEmailOrMobile.Text = storedEmailOrMobile ?? "";
+		}
+
+		/// <summary>Ends the editing of the field: the keyboard goes.</summary>
+		void DoClosePickers ()
+		{
+			View.EndEditing (true);
+		}
+
+		void DoStorePickerStates ()
+		{
+			storedEmailOrMobile = txtEmailOrMobile.Text;
+		}
+
+		/// <summary>Shows a progress HUD with the text over the view until it is hidden.</summary>
+		ProgressHUD ShowProgressHUD (UIView view, string text)
+		{
+			var hud = new ProgressHUD (view) { LabelText = text, Mode = MBProgressHUDMode.Indeterminate, RemoveFromSuperViewOnHide = true };
+			view.AddSubview (hud);
+			hud.Show (true);
+			return hud;
+		}
+
+		class ProgressHUD : MTMBProgressHUD
+		{
+			public ProgressHUD (UIView view) : base (view)
+			{
+			}
+
+			public void Hide ()
+			{
+				Hide (true);
+			}
+		}
+	}
+}
