@@ -40,10 +40,9 @@ namespace VELSARA
 
             this.btnLink.SetTitle(I18n.MenuIntroLegalInfoBtnLinkDesc.ToUpper(), UIControlState.Normal);
 
-            // Offsetting by the text container's full size scrolls the text view.
-            // AllowsNonContiguousLayout is turned off just above so that the layout is complete
-            // when this offset is applied.
-            this.txtInfo.SetContentOffset(new CGPoint(this.txtInfo.TextContainer.Size.Width, this.txtInfo.TextContainer.Size.Height), false);
+            // The text is shown from its top. AllowsNonContiguousLayout is turned off just above so
+            // that the layout is complete when this offset is applied.
+            this.txtInfo.SetContentOffset(new CGPoint(0, 0), false);
         }
 
         [Action("OnBtnLinkClicked:")]

@@ -76,6 +76,9 @@ namespace VELSARA
             this.btnDelete.SetTitle(I18n.NavRegisterMobileDelete.ToUpper(), UIControlState.Normal);
 
             this.SetTextFieldBorder(this.textFieldInputNumber);
+            // a padding view on the left keeps the number off the rounded border
+            this.textFieldInputNumber.LeftView = new UIView(new CGRect(0, 0, 8, NavMobileRegistrationConstraints.InputField_Height));
+            this.textFieldInputNumber.LeftViewMode = UITextFieldViewMode.Always;
 
             this.SetTextFieldBorder(this.textFieldInputPin);
 
@@ -233,13 +236,14 @@ namespace VELSARA
             this.labInfoText.Hidden = true;
             this.textInfoText.Hidden = true;
 
-            // This copies from textFieldInputNumber, which SetupNotValidated has already cleared,
-            // so the label ends up with whatever text the field holds at this point.
+            // SetupNotValidated has cleared textFieldInputNumber, so the field is given the registered
+            // number first; the label (here and after the animation) shows it from the field.
+            this.textFieldInputNumber.Text = MobileAeroCore.Core.Mobile.MobileNumber;
             this.labEnteredNumber.Text = this.textFieldInputNumber.Text;
 
             // textFieldInputNumber should now be disabled, as no action is possible here - deactivated for validated things
             this.textFieldInputNumber.UserInteractionEnabled = false;
-            // This assumes the text field has a LeftView set. If it is null, this line throws.
+            // ViewDidLoad gives the number field its LeftView.
             this.textFieldInputNumber.LeftView.BackgroundColor = UIColor.White;
             this.btnBack.BecomeFirstResponder();
         }
@@ -323,9 +327,9 @@ namespace VELSARA
         [Action("OnBtnBackClicked:")]
         private void OnBtnBackClicked(NSObject sender)
         {
-            // The stage is reset to NotRegistered on every back navigation, including right after
-            // a successful validation.
-            MobileAeroCore.Core.Mobile.MobileRegisterStage = Stage.NotRegistered;
+            // Back abandons a registration that is still waiting for its PIN; a validation is kept.
+            if (MobileAeroCore.Core.Mobile.MobileRegisterStage != Stage.Validated)
+                MobileAeroCore.Core.Mobile.MobileRegisterStage = Stage.NotRegistered;
             this.NavigationController.PopToRootViewController(true);
         }
 
@@ -368,8 +372,7 @@ namespace VELSARA
                             this.AnimateToValidated();
                             this.SetButtonsEnabledTo(true);
                             // In Call mode a successful validation also leaves the screen.
-                            // OnBtnBackClicked resets the stored stage to NotRegistered and pops
-                            // to the root.
+                            // OnBtnBackClicked keeps the validated stage and pops to the root.
                             if (MobileAeroCore.Core.Mobile.MobileRegisterMode == MobileRegisterMode.Call)
                             {
                                 this.OnBtnBackClicked(null);
@@ -561,11 +564,9 @@ namespace VELSARA
         private void AnimateValToNotReg()
         {
             nfloat originalFormHeaderCenter = this.labFormHeader.Center.Y;
-            // This uses Bounds, not Frame, so the value is the label's own height and not its
-            // bottom edge in the superview.
-            nfloat labEnteredNumberBottom = this.labEnteredNumber.Bounds.Bottom;
+            nfloat labEnteredNumberBottom = this.labEnteredNumber.Frame.Bottom;
             nfloat textFieldInputNumberTop = this.textFieldInputNumber.Frame.Y;
-            nfloat textFieldInputNumberWidth = this.textFieldInputNumber.Bounds.Width;
+            nfloat textFieldInputNumberHeight = this.textFieldInputNumber.Bounds.Height;
             nfloat infoTextTop = this.labInfoText.Frame.Y;
             nfloat saveBtnTop = this.btnSavePin.Frame.Y;
             nfloat abortBtnTop = this.btnCancel.Frame.Y;
@@ -578,7 +579,7 @@ namespace VELSARA
                 this.labEnteredNumber.Frame = new CoreGraphics.CGRect(this.labFormHeader.Frame.X, textFieldInputNumberTop
                     , this.labFormHeader.Frame.Width, labEnteredNumberBottom - textFieldInputNumberTop);
                 this.textFieldInputNumber.Frame = new CGRect(this.labFormHeader.Frame.X, textFieldInputNumberTop,
-                    this.labFormHeader.Frame.Width, textFieldInputNumberWidth);
+                    this.labFormHeader.Frame.Width, textFieldInputNumberHeight);
                 this.labInfoText.Frame = new CoreGraphics.CGRect(this.labInfoText.Frame.X, infoTextTop, this.labInfoText.Frame.Width, labEnteredNumberBottom - textFieldInputNumberTop);
                 this.btnSavePin.Frame = new CoreGraphics.CGRect(this.btnSavePin.Frame.X, saveBtnTop, this.btnSavePin.Frame.Width, this.btnSavePin.Frame.Height);
                 this.btnCancel.Frame = new CoreGraphics.CGRect(this.btnCancel.Frame.X, abortBtnTop, this.btnCancel.Frame.Width, this.btnCancel.Frame.Height);
@@ -597,15 +598,15 @@ namespace VELSARA
 
         private void ShakeAnimation(UIView target)
         {
-            // The layer is moved from its center X to 15 points right of it. Each half-swing lasts
+            // The layer is moved from where it rests to 15 points right of it. Each half-swing lasts
             // 0.07 seconds and auto-reverses four times, about 0.56 seconds in total. The
             // animation is keyed "position", so a new shake replaces one still running.
             var animation = CABasicAnimation.FromKeyPath ("transform.translation.x");
 			animation.Duration = 0.07f;
 			animation.RepeatCount= 4;
 			animation.AutoReverses = true;
-			animation.From = NSNumber.FromFloat ((float) target.Center.X);
-			animation.To = NSNumber.FromFloat ((float) (target.Center.X + 15f));
+			animation.From = NSNumber.FromFloat (0f);
+			animation.To = NSNumber.FromFloat (15f);
 			target.Layer.AddAnimation(animation, "position");
         }
 

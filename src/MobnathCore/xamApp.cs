@@ -1,0 +1,17 @@
+using UIKit;
+
+namespace MobnathCore
+{
+	public static class xamApp
+	{
+		/// <summary>
+		/// Shows the home: the first tab, back at its root.
+		/// </summary>
+		public static void DisplayGeneralHome ()
+		{
+			var tabs = (UITabBarController)UIApplication.SharedApplication.Delegate.Window.RootViewController;
+			tabs.SelectedIndex = 0;
+			((UINavigationController)tabs.ViewControllers[0]).PopToRootViewController (true);
+		}
+	}
+}
