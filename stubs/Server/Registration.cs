@@ -48,13 +48,13 @@ namespace VELSARA.Server
 				if ((string)body["pin"] != entry.Pin)
 					throw new StubServer.Refused (403, "WrongPin");
 				entry.Validated = true;
-				return new { entry.Number, entry.Validated };
+				return new { number = entry.Number, validated = entry.Validated };
 			});
 			s.Map ("POST", "/registration/unregister", (body, query) => {
 				var entry = pending (body);
 				entry.Pin = null;
 				Console.WriteLine ("No more PIN calls or SMS to " + entry.Number);
-				return new { entry.Number };
+				return new { number = entry.Number };
 			});
 			s.Map ("POST", "/registration/delete", (body, query) => {
 				return new { deleted = entries.Remove (passphrase (body)) };
