@@ -263,6 +263,9 @@ namespace Foundation
 
 		public NSDictionary InfoDictionary { get; }
 
+		/// <summary>Where the app's resources are: the program's folder.</summary>
+		public string ResourcePath => AppContext.BaseDirectory;
+
 		static NSObject PlistValue (XElement e)
 		{
 			var text = e.Value;

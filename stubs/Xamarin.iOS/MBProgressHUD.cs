@@ -8,6 +8,7 @@ namespace MBProgressHUD
 	public enum MBProgressHUDMode
 	{
 		Indeterminate = 0,
+		Text = 5,
 	}
 
 	public enum MBProgressHUDAnimation
@@ -39,5 +40,9 @@ namespace MBProgressHUD
 			if (RemoveFromSuperViewOnHide)
 				RemoveFromSuperview ();
 		}
+
+		/// <summary>Hides the HUD on the main loop once the delay (seconds) has passed.</summary>
+		public void Hide (bool animated, double delay) =>
+			System.Threading.Tasks.Task.Delay (TimeSpan.FromSeconds (delay)).ContinueWith (_ => BeginInvokeOnMainThread (() => Hide (animated)));
 	}
 }

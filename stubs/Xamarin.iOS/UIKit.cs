@@ -1118,11 +1118,18 @@ namespace UIKit
 		public string Text { get; set; } = "";
 		public string Placeholder { get; set; }
 		public UIView LeftView { get; set; }
+		public UITextFieldViewMode LeftViewMode { get; set; }
 		public UIView InputAccessoryView { get; set; }
 		public NSString TextContentType { get; set; }
 
 		/// <summary>Asked when the user taps the keyboard's return key.</summary>
 		public UITextFieldCondition ShouldReturn { get; set; }
+	}
+
+	public enum UITextFieldViewMode : long
+	{
+		Never = 0,
+		Always = 3,
 	}
 
 	public static class UITextContentType
