@@ -57,8 +57,9 @@ namespace VELSARA.Core.Storage
 			{
 				// col idx map
 				var currCols = map.Columns.ToList();
-				// Pairs each existing column with the mapped column of the same name, dropping
-				// those with no match. For table a,b,c and mapping a,b, the pairs are a and b.
+				// Pairs each column of the table as it is after the adds with the mapped column of the
+				// same name, dropping those with no match. For table a,b,c and mapping a,b, the pairs are a and b.
+				currentCols = GetTableInfo(map.TableName);
 				var tupleMap = currentCols.Select(c => Tuple.Create(c, currCols.FirstOrDefault(co => co.Name == c.name))).Where(tm => tm.Item2 != null);
 
 				// v2 - only tied to this table
