@@ -32,13 +32,12 @@ namespace VELSARA
 		// lifecycle
 		public override void ViewDidLoad() {
 			base.ViewDidLoad();
+			// Setup runs once, so the reception handler is added once.
+			SetupView();
 		}
 
 		public override void ViewDidAppear(bool animated) {
 			base.ViewDidAppear(animated);
-			// Setup runs on every appearance, so the reception handler is added again each time
-			// the view reappears.
-			SetupView();
 		}
 
 		//
