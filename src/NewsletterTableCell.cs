@@ -41,10 +41,9 @@ namespace VELSARA
 		void OnEmailOrMobileNumberChanged(NSObject sender) {
 			var identifierWithMobileNumber = UITextContentType.TelephoneNumber;
 			var identifierWithoutMobileNumber = UITextContentType.EmailAddress;
-			// Content type is used as a mode flag: phone by default, e-mail only when the field is
-			// empty.
+			// Content type is used as a mode flag: phone by default, e-mail when the entry has an '@'.
 			txtEmailOrMobile.TextContentType = identifierWithMobileNumber;
-			if (StuffStatics.isEmpty(txtEmailOrMobile.Text))
+			if (!StuffStatics.isEmpty(txtEmailOrMobile.Text) && txtEmailOrMobile.Text.Contains("@"))
 				txtEmailOrMobile.TextContentType = identifierWithoutMobileNumber;
 			// Validate
 			if (txtEmailOrMobile.TextContentType == identifierWithMobileNumber) {
