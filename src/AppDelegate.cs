@@ -189,6 +189,12 @@ namespace VELSARA
 
             AppDelegate.current = this;
 
+            // The info screen follows whether notifications are allowed, and the tracked position.
+            UserNotifications.UNUserNotificationCenter.Current.RequestAuthorization(
+                UserNotifications.UNAuthorizationOptions.Alert | UserNotifications.UNAuthorizationOptions.Sound,
+                (granted, error) => UIStatics.notificationsState = granted ? 1 : 0);
+            StartGPSTracking();
+
             DebugUtil.ShowDebugTime("FINISH");
         }
 
@@ -246,6 +252,68 @@ namespace VELSARA
 
         public override void WillTerminate(UIApplication application)
         {
+        }
+
+        /// <summary>
+        /// Tracks position and heading: each fix and heading is kept here and in UIStatics and posted
+        /// as "GPSEventOccured" / "GPSHeadingEventOccured"; "TimePassedOccured" follows every second.
+        /// </summary>
+        void StartGPSTracking()
+        {
+            // Within this distance of the stored location the check shows instead of the arrows.
+            whenToShowCheckAsDirectionLessThanMeters = 20;
+            LocationStoredStatus.ReloadData();
+            iPhoneLocationManager = new CLLocationManager();
+            iPhoneLocationManager.LocationsUpdated += OnLocationsUpdated;
+            iPhoneLocationManager.UpdatedHeading += OnHeadingUpdated;
+            iPhoneLocationManager.RequestWhenInUseAuthorization();
+            iPhoneLocationManager.StartUpdatingLocation();
+            iPhoneLocationManager.StartUpdatingHeading();
+            gpsStarted = true;
+            NSTimer.CreateRepeatingScheduledTimer(1, timer => PostPositions("TimePassedOccured"));
+        }
+
+        void OnLocationsUpdated(object sender, CLLocationsUpdatedEventArgs e)
+        {
+            lastLocation = currentLocation;
+            currentLocation = e.Locations[e.Locations.Length - 1];
+            // The metres walked add up the distances between successive fixes.
+            if (lastLocation != null)
+                UIStatics.totalMeters += currentLocation.DistanceFrom(lastLocation);
+            UIStatics.currentCLLocation = currentLocation;
+            gpsPosFound = true;
+            gpsEventOccured = true;
+            PostPositions("GPSEventOccured");
+        }
+
+        void OnHeadingUpdated(object sender, CLHeadingUpdatedEventArgs e)
+        {
+            // A negative true heading is unknown; the magnetic one stands in for it.
+            double degrees = (e.NewHeading.TrueHeading >= 0) ? e.NewHeading.TrueHeading : e.NewHeading.MagneticHeading;
+            northRad = degrees * Math.PI / 180.0;
+            UIStatics.myHeading = northRad;
+            UIStatics.compassArrow = 1;
+            gpsHeadingEventOccured = true;
+            PostPositions("GPSHeadingEventOccured");
+        }
+
+        /// <summary>
+        /// Posts the notification with the stored location (storedCLLocation0), the tracked position
+        /// (storedCLLocation1) and the current one; the cells read it under the centre's key "ObjectFromKey".
+        /// </summary>
+        void PostPositions(string name)
+        {
+            var positions = new NSMutableDictionary();
+            if (LocationStoredStatus.storedCLLocation != null)
+                positions[new NSString("storedCLLocation0")] = LocationStoredStatus.storedCLLocation;
+            if (currentLocation != null)
+            {
+                positions[new NSString("storedCLLocation1")] = currentLocation;
+                positions[new NSString("currentCLLocation")] = UIStatics.currentCLLocation;
+            }
+            var notification = NSNotification.FromName(name, this, positions);
+            NSNotificationCenter.DefaultCenter.SetValueForKey(notification, new NSString("ObjectFromKey"));
+            NSNotificationCenter.DefaultCenter.PostNotification(notification);
         }
 
         #endregion

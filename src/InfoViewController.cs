@@ -81,6 +81,40 @@ namespace VELSARA
 				// Runs on every path except the PIN segue, which returns before it.
 				tableView.DeselectRow (indexPath, true);
 			}
+
+			// The storyboard's prototype cells in the order RowSelected expects: two top rows, rows 2 to
+			// 11, then the newsletter row while the newsletter state is not 0.
+			static readonly string[] cellIdentifiers = {
+				"TopInfoTableCell", "TabTableCell", "SmallTextTableCell", "DirectionInfoTableCell",
+				"SmallInfoTableCell", "TopInfoDoubleTableCell", "TopInfoSpinnerTableCell", "SmallInfoButtonTableCell",
+				"ReadInfoTableCell", "ButtonTableCell", "VideoTableCell", "VideoInfoTableCell", "NewsletterTableCell"
+			};
+
+			public override nint RowsInSection (UITableView tableview, nint section)
+			{
+				return (newsletterState == 0) ? cellIdentifiers.Length - 1 : cellIdentifiers.Length;
+			}
+
+			public override UITableViewCell GetCell (UITableView tableView, NSIndexPath indexPath)
+			{
+				var cell = tableView.DequeueReusableCell (cellIdentifiers[indexPath.Row]);
+				switch (cell) {
+					case TopInfoTableCell c: c.Setup (newsletterState); break;
+					case TabTableCell c: c.Setup (newsletterState); break;
+					case SmallTextTableCell c: c.Setup (newsletterState); break;
+					case DirectionInfoTableCell c: c.Setup (newsletterState); break;
+					case SmallInfoTableCell c: c.Setup (newsletterState); break;
+					case TopInfoDoubleTableCell c: c.Setup (newsletterState); break;
+					case TopInfoSpinnerTableCell c: c.Setup (newsletterState); break;
+					case SmallInfoButtonTableCell c: c.Setup (newsletterState); break;
+					case ReadInfoTableCell c: c.Setup (newsletterState); break;
+					case ButtonTableCell c: c.Setup (newsletterState); break;
+					case VideoTableCell c: c.Setup (); break;
+					case VideoInfoTableCell c: c.Setup (); break;
+					case NewsletterTableCell c: c.Setup (); break;
+				}
+				return cell;
+			}
 		}
 
 		//
@@ -98,6 +132,10 @@ namespace VELSARA
 			NSNotificationCenter.DefaultCenter.AddObserver (
 				(NSString)"LocationStoredHasChanged", 
 				new Action<NSNotification>(HandleLocationStoredChangeOccured)
+			);
+			NSNotificationCenter.DefaultCenter.AddObserver (
+				(NSString)"NewsletterSendHasClicked", 
+				new Action<NSNotification>(HandleNewsletterSendOccured)
 			);
 		}
 
@@ -157,6 +195,10 @@ namespace VELSARA
 			myTableView.ReloadData();
 		}
 
+		public void HandleNewsletterSendOccured(NSNotification notification) {
+			DoPerformRegNewsletter (notification.UserInfo.ValueForKey (new NSString ("email")).ToString ());
+		}
+
 		async void DoPerformRegNewsletter(string email) {
 			var hud = StuffFunctions.ShowIndicator("VELSARA/statusIcon.png");
 			// With no network the indicator is hidden and nothing is sent or shown.
@@ -178,9 +220,14 @@ namespace VELSARA
 		}
 		
 		void LoadNewsletterStatus() {
+			// Until the user declines it, the newsletter row is offered (state 1).
+			var stored = NSUserDefaults.StandardUserDefaults.ValueForKey (new NSString ("newsletterState"));
+			UIStatics.newsletterState = (stored == null) ? 1 : Convert.ToInt32 (stored.ToString ());
 		}
 
 		void StoreNewsletterStatus() {
+			NSUserDefaults.StandardUserDefaults.SetInt (UIStatics.newsletterState, "newsletterState");
+			NSUserDefaults.StandardUserDefaults.Synchronize ();
 		}
 
 		//
@@ -189,6 +236,7 @@ namespace VELSARA
 
 		public override void ViewDidLoad() {
 			base.ViewDidLoad();
+			LoadNewsletterStatus ();
 			SetupToolbarItems ();
 			SetupTable ();
 			SetupHeader ();

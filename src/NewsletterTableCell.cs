@@ -35,6 +35,8 @@ namespace VELSARA
                 alert.Show();
 				return;
 			}
+			// InfoViewController registers the complete address on this name.
+			NSNotificationCenter.DefaultCenter.PostNotificationName("NewsletterSendHasClicked", this, NSDictionary.FromObjectAndKey(new NSString(email), new NSString("email")));
 		}
 
 		[Action("OnEmailOrMobileNumberChanged:")]

@@ -33,6 +33,9 @@ namespace VELSARA.Server
 			Url = "http://127.0.0.1:" + port;
 			listener.Prefixes.Add (Url + "/");
 			// The servers' endpoints, one Map call each:
+			Directions.Map (this);
+			Newsletter.Map (this);
+			Videos.Map (this);
 		}
 
 		/// <summary>Starts a server on the port given (0: a free one) and returns it.</summary>
