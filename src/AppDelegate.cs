@@ -288,9 +288,7 @@ namespace VELSARA
 
         void OnHeadingUpdated(object sender, CLHeadingUpdatedEventArgs e)
         {
-            // A negative true heading is unknown; the magnetic one stands in for it.
-            double degrees = (e.NewHeading.TrueHeading >= 0) ? e.NewHeading.TrueHeading : e.NewHeading.MagneticHeading;
-            northRad = degrees * Math.PI / 180.0;
+            northRad = e.NewHeading.TrueHeading * Math.PI / 180.0;
             UIStatics.myHeading = northRad;
             UIStatics.compassArrow = 1;
             gpsHeadingEventOccured = true;
