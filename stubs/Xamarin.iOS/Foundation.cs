@@ -292,6 +292,8 @@ namespace Foundation
 			UserInfo = userInfo;
 		}
 
+		public static NSNotification FromName (string name, NSObject obj, NSDictionary userInfo) => new NSNotification (name, obj, userInfo);
+
 		public string Name { get; }
 		public NSObject Object { get; }
 		public NSDictionary UserInfo { get; }
@@ -324,12 +326,13 @@ namespace Foundation
 
 		public void PostNotificationName (string name, NSObject obj) => PostNotificationName (name, obj, null);
 
-		public void PostNotificationName (string name, NSObject obj, NSDictionary userInfo)
+		public void PostNotificationName (string name, NSObject obj, NSDictionary userInfo) => PostNotification (new NSNotification (name, obj, userInfo));
+
+		public void PostNotification (NSNotification notification)
 		{
-			var notification = new NSNotification (name, obj, userInfo);
 			Action<NSNotification>[] targets;
 			lock (observers)
-				targets = observers.Where (o => o.name == null || o.name == name).Select (o => o.notify).ToArray ();
+				targets = observers.Where (o => o.name == null || o.name == notification.Name).Select (o => o.notify).ToArray ();
 			foreach (var notify in targets)
 				notify (notification);
 		}
@@ -363,6 +366,7 @@ namespace Foundation
 		public bool BoolForKey (string defaultName) => Get (defaultName) is NSString s ? s == "YES" || s == "true" || Number (s) != 0 : Number (Get (defaultName)) != 0;
 		public nint IntForKey (string defaultName) => (nint)Number (Get (defaultName));
 		public double DoubleForKey (string defaultName) => Number (Get (defaultName));
+		public NSDictionary DictionaryForKey (string defaultName) => Get (defaultName) as NSDictionary;
 		public override NSObject ValueForKey (NSString key) => Get (key);
 
 		/// <summary>Writes the file (it is also written on every change).</summary>
@@ -425,6 +429,26 @@ namespace Foundation
 			default: return new NSNumber (json.GetValue<double> ());
 			}
 		}
+	}
+
+	/// <summary>A repeating timer on the main loop that schedules it; it ends with that loop's run.</summary>
+	public class NSTimer : NSObject
+	{
+		readonly Timer timer;
+
+		NSTimer (double seconds, Action<NSTimer> action)
+		{
+			var loop = MainLoop.Running;
+			var period = TimeSpan.FromSeconds (seconds);
+			timer = new Timer (_ => {
+				if (loop == null || loop != MainLoop.Running)
+					timer.Dispose ();
+				else
+					loop.Post (__ => action (this), null);
+			}, null, period, period);
+		}
+
+		public static NSTimer CreateRepeatingScheduledTimer (double seconds, Action<NSTimer> action) => new NSTimer (seconds, action);
 	}
 
 	/// <summary>The app's main thread: one thread working off a queue, with its own SynchronizationContext, so that

@@ -8,6 +8,7 @@ namespace MBProgressHUD
 	public enum MBProgressHUDMode
 	{
 		Indeterminate = 0,
+		CustomView = 4,
 	}
 
 	public enum MBProgressHUDAnimation
@@ -23,6 +24,7 @@ namespace MBProgressHUD
 		}
 
 		public string LabelText { get; set; }
+		public UIView CustomView { get; set; }
 		public MBProgressHUDMode Mode { get; set; }
 		public MBProgressHUDAnimation AnimationType { get; set; }
 		public bool RemoveFromSuperViewOnHide { get; set; }

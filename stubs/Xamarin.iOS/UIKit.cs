@@ -946,6 +946,13 @@ namespace UIKit
 			CustomView = customView;
 		}
 
+		public UIBarButtonItem (UIImage image, UIBarButtonItemStyle style, EventHandler handler)
+		{
+			Image = image;
+			Style = style;
+			Clicked += handler;
+		}
+
 		public UIBarButtonItem (string title, UIBarButtonItemStyle style, EventHandler handler)
 		{
 			Title = title;
@@ -954,6 +961,7 @@ namespace UIKit
 		}
 
 		public string Title { get; set; }
+		public UIImage Image { get; set; }
 		public UIBarButtonItemStyle Style { get; set; }
 		public UIView CustomView { get; set; }
 
@@ -1100,8 +1108,13 @@ namespace UIKit
 	{
 		readonly Dictionary<UIControlState, string> titles = new Dictionary<UIControlState, string> ();
 		readonly Dictionary<UIControlState, UIImage> images = new Dictionary<UIControlState, UIImage> ();
+		readonly Dictionary<UIControlState, UIColor> titleColors = new Dictionary<UIControlState, UIColor> ();
 
 		public void SetTitle (string title, UIControlState forState) => titles [forState] = title;
+
+		public void SetTitleColor (UIColor color, UIControlState forState) => titleColors [forState] = color;
+
+		public UIColor TitleColor (UIControlState state) => titleColors.GetValueOrDefault (state);
 
 		public void SetImage (UIImage image, UIControlState forState) => images [forState] = image;
 

@@ -7,6 +7,14 @@ using Foundation;
 
 namespace UserNotifications
 {
+	[Flags]
+	public enum UNAuthorizationOptions : ulong
+	{
+		Badge = 1,
+		Sound = 2,
+		Alert = 4,
+	}
+
 	public class UNNotificationContent : NSObject
 	{
 	}
@@ -67,6 +75,13 @@ namespace UserNotifications
 		}
 
 		public static UNUserNotificationCenter Current { get; } = new UNUserNotificationCenter ();
+
+		/// <summary>iOS asks the user; the user here allows the notifications.</summary>
+		public void RequestAuthorization (UNAuthorizationOptions options, Action<bool, NSError> completionHandler)
+		{
+			Console.WriteLine ("[iOS] notifications asked: allowed");
+			completionHandler (true, null);
+		}
 
 		/// <summary>A request replaces the pending one with the same identifier; without a time trigger it is delivered at once.</summary>
 		public void AddNotificationRequest (UNNotificationRequest request, Action<NSError> completionHandler)
