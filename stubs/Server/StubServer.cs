@@ -99,10 +99,15 @@ namespace VELSARA.Server
 				result = new { error = e.Message };
 			}
 			var bytes = Encoding.UTF8.GetBytes (JsonConvert.SerializeObject (result));
-			context.Response.StatusCode = status;
-			context.Response.ContentType = "application/json";
-			context.Response.OutputStream.Write (bytes, 0, bytes.Length);
-			context.Response.Close ();
+			try {
+				context.Response.StatusCode = status;
+				context.Response.ContentType = "application/json";
+				context.Response.OutputStream.Write (bytes, 0, bytes.Length);
+				context.Response.Close ();
+			} catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException) {
+				// The server was stopped, or the client went away, before the answer was out.
+				Console.WriteLine ("Answer to " + request.Url.AbsolutePath + " not sent: " + e.Message);
+			}
 		}
 	}
 }
