@@ -303,11 +303,11 @@ namespace VELSARA
         {
             var positions = new NSMutableDictionary();
             if (LocationStoredStatus.storedCLLocation != null)
-                positions[new NSString("storedCLLocation0")] = LocationStoredStatus.storedCLLocation;
+                positions.SetValueForKey(LocationStoredStatus.storedCLLocation, new NSString("storedCLLocation0"));
             if (currentLocation != null)
             {
-                positions[new NSString("storedCLLocation1")] = currentLocation;
-                positions[new NSString("currentCLLocation")] = UIStatics.currentCLLocation;
+                positions.SetValueForKey(currentLocation, new NSString("storedCLLocation1"));
+                positions.SetValueForKey(UIStatics.currentCLLocation, new NSString("currentCLLocation"));
             }
             var notification = NSNotification.FromName(name, this, positions);
             NSNotificationCenter.DefaultCenter.SetValueForKey(notification, new NSString("ObjectFromKey"));
