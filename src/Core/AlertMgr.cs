@@ -9,24 +9,17 @@ namespace VELSARA.Core
 		{
 			var alert = UIAlertController.Create (null, message, UIAlertControllerStyle.Alert);
 			alert.AddAction (UIAlertAction.Create (Translation.GetLabel ("common_ok"), UIAlertActionStyle.Default, null));
-			Front (UIApplication.SharedApplication.KeyWindow.RootViewController).PresentViewController (alert, true, null);
+			// As on the phone, an alert stays in front of the window while the screens under it change.
+			var front = UIApplication.SharedApplication.KeyWindow.RootViewController;
+			while (front.PresentedViewController != null)
+				front = front.PresentedViewController;
+			front.PresentViewController (alert, true, null);
 		}
 
 		/// <summary>The alert for a request that failed.</summary>
 		public static void ShowAlertError ()
 		{
 			ShowCustomAlert (Translation.GetLabel ("common_error_msg"));
-		}
-
-		static UIViewController Front (UIViewController controller)
-		{
-			if (controller.PresentedViewController != null)
-				return Front (controller.PresentedViewController);
-			if (controller is UITabBarController)
-				return Front (((UITabBarController)controller).SelectedViewController);
-			if (controller is UINavigationController)
-				return Front (((UINavigationController)controller).TopViewController);
-			return controller;
 		}
 	}
 }
