@@ -1,3 +1,4 @@
+using Foundation;
 using MBProgressHUD;
 using UIKit;
 
@@ -5,16 +6,10 @@ namespace VELSARA
 {
 	public partial class MemberViewController
 	{
-		/// <summary>
-		/// The member screen has no picker: what it holds is the address typed into its field, which is kept
-		/// here when the screen goes and given back when it shows again.
-		/// </summary>
-		static string storedEmailOrMobile;
-
 		public override void ViewWillAppear (bool animated)
 		{
 			base.ViewWillAppear (animated);
-			txtEmailOrMobile.Text = storedEmailOrMobile ?? "";
+			txtEmailOrMobile.Text = NSUserDefaults.StandardUserDefaults.StringForKey ("MemberEmailOrMobile") ?? "";
 		}
 
 		/// <summary>Ends the editing of the field: the keyboard goes.</summary>
@@ -23,9 +18,13 @@ namespace VELSARA
 			View.EndEditing (true);
 		}
 
+		/// <summary>
+		/// The member screen has no picker: what it holds is the address typed into its field, which is kept
+		/// when the screen goes and given back when it shows again.
+		/// </summary>
 		void DoStorePickerStates ()
 		{
-			storedEmailOrMobile = txtEmailOrMobile.Text;
+			NSUserDefaults.StandardUserDefaults.SetString (txtEmailOrMobile.Text, "MemberEmailOrMobile");
 		}
 
 		/// <summary>Shows a progress HUD with the text over the view until it is hidden.</summary>
