@@ -56,6 +56,10 @@ namespace VELSARA
         public const string arrowUpUnicode = "\ue803";
         public const string arrowDownUnicode = "\ue804";
 
+        /// <summary>
+        /// The client of the position proxy that the main screen uses.
+        /// </summary>
+        public static Core.NetworkComm NetComm { get; } = new Core.NetworkComm();
 
         #endregion
 
@@ -165,6 +169,9 @@ namespace VELSARA
 
                 appActicatedOccured = true;
             }
+
+            // The main screen waits for this to show its map and connect the address book.
+            NSNotificationCenter.DefaultCenter.PostNotificationName("onActivated", null);
         }
 
         public override void FinishedLaunching(UIApplication application)

@@ -332,7 +332,7 @@ namespace VELSARA
 		{
 			this.timers.Stop();
 
-			var mobileRegistrerVC = this.Storyboard.InstantiateViewController(ControllerIDs.MobileRegistrerController) as MobileRegistrerViewController;
+			var mobileRegistrerVC = this.Storyboard.InstantiateViewController(ControllerIDs.MobileRegistrerController) as RegisterMobileController;
 			mobileRegistrerVC.TopVC = this;     
 			base.NavigationController.PushViewController(mobileRegistrerVC, true);
 		}
@@ -420,21 +420,18 @@ namespace VELSARA
 			this.AnimationGoToColor(Colors.RedE1, target);
 		}
 
-		/// <summary>
-		/// goRed selects Primary and false selects RedE1; the name does not match the colours
-		/// chosen.
-		/// </summary>
 		void SettingsGlow(UIButton target, bool goRed)
 		{
 			MyLog.Write(this.TAG + "SettingsGlow");
 
-			this.AnimationGoToColor(goRed ? Colors.Primary : Colors.RedE1, target);
+			this.AnimationGoToColor(goRed ? Colors.RedE1 : Colors.Primary, target);
 		}
 
 		void ShowWelcomeMessageIfFirstLoad()
 		{
 			if (TORDAVANConfig.Instance.WelcomeMessageShown)
 			{
+				this.ProceedAfterWelcome();
 				return;
 			}
 			this.ShowWelcomeMessage();
@@ -577,6 +574,7 @@ namespace VELSARA
 		/// </summary>
 		void PlaceCall(string number, string emergencyType)
 		{
+			this.zCustomEmergencyNumberToCall = number;
 			if (this.NRDBVersion)
 			{
 				this.RestoreOldSecurityContacts();
@@ -704,7 +702,6 @@ namespace VELSARA
 		public void HandleOnEnteredForeground(NSNotification notification)
 		{
 			MyLog.Write("Entered Foreground occurred");
-			this.SetupObservers();
 			this.ResetGPSVariables();
 
 			NetworkComm.TORDAVANProxyRequestTimeLimit = 0.0;

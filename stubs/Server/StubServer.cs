@@ -33,6 +33,7 @@ namespace VELSARA.Server
 			Url = "http://127.0.0.1:" + port;
 			listener.Prefixes.Add (Url + "/");
 			// The servers' endpoints, one Map call each:
+			Proxy.Map (this);
 		}
 
 		/// <summary>Starts a server on the port given (0: a free one) and returns it.</summary>
