@@ -76,10 +76,10 @@ namespace VELSARA
 			get { return this.mapMapView; }
 		}
 
-		/// <summary>The accuracy the location manager works at (10 m in normal mode).</summary>
+		/// <summary>The accuracy the location manager works at (10 m in normal mode); none while it is dropped.</summary>
 		double CurrentAccuracy
 		{
-			get { return this.locationManager == null ? CLLocation.AccuracyBest : this.locationManager.DesiredAccuracy; }
+			get { return this.locationManager == null ? double.NaN : this.locationManager.DesiredAccuracy; }
 		}
 
 		void GetPositionAlways()
