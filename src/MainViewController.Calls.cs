@@ -132,6 +132,7 @@ namespace VELSARA
 				{
 					((UIButton)target).SetTitleColor(color, UIControlState.Normal);
 				}
+				, null
 			);
 		}
 
@@ -154,12 +155,12 @@ namespace VELSARA
 		/// </summary>
 		void MakeCall(Action<Uri> callback)
 		{
-			var url = new NSUrl("tel:" + this.zCustomEmergencyNumberToCall);
+			var url = "tel:" + this.zCustomEmergencyNumberToCall;
 			this.emergencyCallActive = true;
 			this.StartInCallTracking();
-			UIApplication.SharedApplication.OpenUrl(url, new NSDictionary(), (opened) =>
+			UIApplication.SharedApplication.OpenUrl(new NSUrl(url), new NSDictionary(), (opened) =>
 				{
-					callback(new Uri(url.AbsoluteString));
+					callback(new Uri(url));
 				}
 			);
 		}

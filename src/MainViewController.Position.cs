@@ -162,15 +162,12 @@ namespace VELSARA
 			this.vieMapContainer.Hidden = false;
 		}
 
-		/// <summary>While the screen shows, the map under it takes no touches.</summary>
+		/// <summary>While the screen shows its overlays, the map under them takes no touches.</summary>
 		void RemoveMapTouchedGestureRecognizer()
 		{
-			if (this.mapMapView != null && this.mapMapView.GestureRecognizers != null)
+			if (this.mapMapView != null)
 			{
-				foreach (var recognizer in this.mapMapView.GestureRecognizers)
-				{
-					this.mapMapView.RemoveGestureRecognizer(recognizer);
-				}
+				this.mapMapView.UserInteractionEnabled = false;
 			}
 		}
 	}

@@ -49,7 +49,7 @@ namespace VELSARA
 		{
 			var gradient = new CoreAnimation.CAGradientLayer();
 			gradient.Frame = view.Bounds;
-			gradient.Colors = new[] { Colors.Primary.CGColor, Colors.Primary.ColorWithAlpha(0.6f).CGColor };
+			gradient.Colors = new[] { Colors.Primary.CGColor, UIColor.FromRGBA(0x1E, 0x2A, 0x5A, 0x99).CGColor };
 			view.Layer.InsertSublayer(gradient, 0);
 		}
 
@@ -59,6 +59,7 @@ namespace VELSARA
 				{
 					view.Alpha = to == FadeTo.Visible ? 1f : 0f;
 				}
+				, null
 			);
 		}
 	}

@@ -1,9 +1,10 @@
 // Stand-in for the TORDAVAN position proxy. It checks the key and PIN of each request from the app, hands out the
-// 4-digit response numbers, keeps the emergency positions and the tracked positions it is sent under them, and
-// answers from what it keeps. The alarm central reads a caller's position by the response number, and decides where
-// the QuadaTo calls go.
+// 4-digit response numbers, keeps the emergency calls' positions and the tracked positions it is sent under them, and
+// answers from what it keeps. The alarm central reads the calls with their positions, and decides where the QuadaTo
+// calls go.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace VELSARA.Server
@@ -58,12 +59,7 @@ namespace VELSARA.Server
 			});
 
 			// The alarm central's side.
-			s.Map ("GET", "/proxy/position", (body, query) => {
-				JObject call;
-				if (!calls.TryGetValue (query ("response") ?? "", out call))
-					throw new StubServer.Refused (404, "no call under that response number");
-				return call;
-			});
+			s.Map ("GET", "/proxy/calls", (body, query) => new JArray (calls.Values.Select (c => c.DeepClone ())));
 			s.Map ("POST", "/proxy/callsstatus/decide", (body, query) => {
 				callsStatus = (string)body["status"];
 				return new { status = callsStatus };

@@ -23,9 +23,16 @@ namespace CoreAnimation
 
 		public void AddSublayer (CALayer layer) => sublayers.Add (layer);
 
+		public void InsertSublayer (CALayer layer, int index) => sublayers.Insert (index, layer);
+
 		public void AddAnimation (CAAnimation animation, string key) => animations [key ?? "animation" + animations.Count] = animation;
 
 		public CAAnimation AnimationForKey (string key) => animations.GetValueOrDefault (key);
+	}
+
+	public class CAGradientLayer : CALayer
+	{
+		public CGColor[] Colors { get; set; }
 	}
 
 	public class CAAnimation : NSObject

@@ -18,8 +18,17 @@ namespace ObjCRuntime
 		public static implicit operator IntPtr (NativeHandle value) => value.handle;
 	}
 
+	public enum Arch
+	{
+		DEVICE,
+		SIMULATOR,
+	}
+
 	public static class Runtime
 	{
+		/// <summary>What the app runs on: the stand-in is a phone.</summary>
+		public static Arch Arch => Arch.DEVICE;
+
 		internal static Dictionary<string, Type> registered;
 
 		public static NSObject GetNSObject (NativeHandle ptr) => ptr == IntPtr.Zero ? null : (NSObject)GCHandle.FromIntPtr (ptr).Target;

@@ -88,6 +88,34 @@ namespace UIKit
 			return true;
 		}
 
+		/// <summary>Opens the URL as OpenUrl does; the completion gets the result on the main loop's next turn.</summary>
+		public void OpenUrl (NSUrl url, NSDictionary options, Action<bool> completion)
+		{
+			var opened = OpenUrl (url);
+			if (completion != null)
+				MainLoop.BeginInvoke (() => completion (opened));
+		}
+
+		/// <summary>Test hook (on the main thread): the home button sends the app to the background, as iOS tells it.</summary>
+		public void EnterBackground ()
+		{
+			Console.WriteLine ("[iOS] app goes to the background");
+			Delegate.OnResignActivation (this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationWillResignActiveNotification", this);
+			Delegate.DidEnterBackground (this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationDidEnterBackgroundNotification", this);
+		}
+
+		/// <summary>Test hook (on the main thread): the app's icon brings it back to the foreground, as iOS tells it.</summary>
+		public void EnterForeground ()
+		{
+			Console.WriteLine ("[iOS] app comes to the foreground");
+			Delegate.WillEnterForeground (this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationWillEnterForegroundNotification", this);
+			Delegate.OnActivated (this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationDidBecomeActiveNotification", this);
+		}
+
 		public void ScheduleLocalNotification (UILocalNotification notification) => notifications.Add (notification);
 
 		public void CancelAllLocalNotifications () => notifications.Clear ();
@@ -326,6 +354,8 @@ namespace UIKit
 		public UIViewController PopViewController (bool animated) => stack.Count < 2 ? null : PopTo (stack.Count - 1, animated) [0];
 
 		public UIViewController[] PopToRootViewController (bool animated) => PopTo (1, animated);
+
+		public UIViewController[] PopToViewController (UIViewController viewController, bool animated) => PopTo (stack.IndexOf (viewController) + 1, animated);
 
 		public void SetNavigationBarHidden (bool hidden, bool animated) => NavigationBar.Hidden = hidden;
 
@@ -1100,8 +1130,13 @@ namespace UIKit
 	{
 		readonly Dictionary<UIControlState, string> titles = new Dictionary<UIControlState, string> ();
 		readonly Dictionary<UIControlState, UIImage> images = new Dictionary<UIControlState, UIImage> ();
+		readonly Dictionary<UIControlState, UIColor> titleColors = new Dictionary<UIControlState, UIColor> ();
 
 		public void SetTitle (string title, UIControlState forState) => titles [forState] = title;
+
+		public void SetTitleColor (UIColor color, UIControlState forState) => titleColors [forState] = color;
+
+		public UIColor TitleColor (UIControlState state) => titleColors.TryGetValue (state, out var color) ? color : titleColors.GetValueOrDefault (UIControlState.Normal);
 
 		public void SetImage (UIImage image, UIControlState forState) => images [forState] = image;
 
@@ -1248,6 +1283,7 @@ namespace UIKit
 		public static UIColor Clear { get; } = new UIColor (0, 0, 0, 0);
 
 		public static UIColor FromRGB (int red, int green, int blue) => new UIColor (red / 255f, green / 255f, blue / 255f, 1);
+		public static UIColor FromRGBA (int red, int green, int blue, int alpha) => new UIColor (red / 255f, green / 255f, blue / 255f, alpha / 255f);
 
 		public CGColor CGColor { get; }
 

@@ -18,8 +18,9 @@ namespace VELSARA.Tests
 		static Exception crash;
 
 		/// <summary>Stops a running app and launches it again: with a fresh data folder unless keepData, and with
-		/// Info.plist's ServerURL pointing at serverUrl when given. Returns once the launch is complete.</summary>
-		public static AppDelegate Launch (bool keepData = false, string serverUrl = null)
+		/// Info.plist's ServerURL pointing at serverUrl when given, and the other Info.plist settings given. Returns once
+		/// the launch is complete.</summary>
+		public static AppDelegate Launch (bool keepData = false, string serverUrl = null, params (string Key, string Value)[] info)
 		{
 			UIApplication.StopMainLoop ();
 			main?.Join ();
@@ -33,6 +34,8 @@ namespace VELSARA.Tests
 			NSBundle.InfoOverrides.Clear ();
 			if (serverUrl != null)
 				NSBundle.InfoOverrides ["ServerURL"] = serverUrl;
+			foreach (var setting in info)
+				NSBundle.InfoOverrides [setting.Key] = setting.Value;
 			crash = null;
 			var entry = typeof (Application).GetMethod ("Main", BindingFlags.NonPublic | BindingFlags.Static);
 			main = new Thread (() => {
