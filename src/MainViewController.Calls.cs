@@ -95,19 +95,11 @@ namespace VELSARA
 			UIApplication.SharedApplication.OpenUrl(new NSUrl(TORDAVANConfig.Setting("NRDBInfoURL")));
 		}
 
-		/// <summary>
-		/// Every 500 ms: a GPS tick, which counts down while no position comes (each position fills the counter up
-		/// again) and shows the position as unknown when it runs out; and the address button's glow, on and off.
-		/// </summary>
+		/// <summary>Every 500 ms the address button's glow turns on or off.</summary>
 		void GPSTickAndToggleEmailGlow(object sender, ElapsedEventArgs e)
 		{
 			this.InvokeOnMainThread(() =>
 				{
-					if (this.GPSIsOperatingNormally && --this.gpsProblemCounter <= 0)
-					{
-						this.GPSIsOperatingNormally = false;
-						this.PositionTextUnknown();
-					}
 					this.glowEmailOnOffRepeater = !this.glowEmailOnOffRepeater;
 					this.AnimationGoToColor(this.glowEmailOnOffRepeater ? Colors.Primary : Colors.RedE1, this.btnAddress);
 				}

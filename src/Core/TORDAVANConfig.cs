@@ -47,7 +47,7 @@ namespace VELSARA.Core
 		public const int TORDAVAN_REQUEST_TIMEOUT_IN_SECONDS = 30;
 		public const int TORDAVAN_REQUEST_RETRIES = 3;
 
-		/// <summary>Glow-timer ticks (of 500 ms) without a new position before the GPS counts as not working.</summary>
+		/// <summary>The missing positions in a row that the GPS may have before it counts as not working.</summary>
 		public const int MISSING_CONSEQUTIVE_GPS_POSITION_ATTEMPTS_ACCEPTABLE = 20;
 		/// <summary>The side of the map region, in metres, that the startup zoom shows.</summary>
 		public const double MAP_ZOOM_WITH_OVERLAY_ON = 500;

@@ -97,10 +97,14 @@ namespace VELSARA.Server
 				result = new { error = e.Message };
 			}
 			var bytes = Encoding.UTF8.GetBytes (JsonConvert.SerializeObject (result));
-			context.Response.StatusCode = status;
-			context.Response.ContentType = "application/json";
-			context.Response.OutputStream.Write (bytes, 0, bytes.Length);
-			context.Response.Close ();
+			try {
+				context.Response.StatusCode = status;
+				context.Response.ContentType = "application/json";
+				context.Response.OutputStream.Write (bytes, 0, bytes.Length);
+				context.Response.Close ();
+			} catch (HttpListenerException) {
+				// The server was stopped, or the caller went away, while it was answered: nobody is left to answer.
+			}
 		}
 	}
 }

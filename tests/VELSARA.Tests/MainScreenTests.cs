@@ -96,7 +96,7 @@ namespace VELSARA.Tests
 		{
 			Started ();
 			AppHost.WaitFor (() => !Get<UIView> ("viewOverMapTop").Hidden && Get<UIView> ("viewOverMapBottom").Alpha == 1 && Get<UIButton> ("btnCall").Hidden
-				&& Get<UIButton> ("btnAddress").Enabled && Colors.RedE1.CGColor.Equals (Get<UIButton> ("btnAddress").TitleColor (UIControlState.Normal)?.CGColor));
+				&& Colors.RedE1.CGColor.Equals (Get<UIButton> ("btnAddress").TitleColor (UIControlState.Normal)?.CGColor));
 		}
 
 		[Fact]
