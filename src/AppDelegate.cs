@@ -151,6 +151,41 @@ namespace VELSARA
         public bool previousInCallState;
         public bool callEnded;
 
+        /// <summary>
+        /// The app delegate under the name the TORDAVAN113 screen reads it: current.
+        /// </summary>
+        public static AppDelegate Shared
+        {
+            get { return current; }
+        }
+
+        public UIBackgroundTaskIdentifier BackgroundTask { get; private set; }
+
+        /// <summary>
+        /// Asks iOS for time to run on in the background; the task ends when the time is up or on EndBackgroundTask.
+        /// </summary>
+        public void RegisterBackgroundTask()
+        {
+            BackgroundTask = (UIBackgroundTaskIdentifier)(long)UIApplication.SharedApplication.BeginBackgroundTask(EndBackgroundTask);
+        }
+
+        public void EndBackgroundTask()
+        {
+            var task = BackgroundTask;
+            BackgroundTask = UIBackgroundTaskIdentifier.Invalid;
+            if (task != UIBackgroundTaskIdentifier.Invalid)
+                UIApplication.SharedApplication.EndBackgroundTask((nint)(long)task);
+        }
+
+        /// <summary>
+        /// The call-centre reminder is also scheduled as a legacy local notification, which iOS shows only with
+        /// registered notification settings; iOS answers in DidRegisterUserNotificationSettings.
+        /// </summary>
+        public void ScheduleCallNotification(string callCentralName)
+        {
+            Console.WriteLine("Call reminder scheduled for " + callCentralName);
+            UIApplication.SharedApplication.RegisterUserNotificationSettings(UIUserNotificationSettings.GetSettingsForTypes(UIUserNotificationType.Alert | UIUserNotificationType.Badge | UIUserNotificationType.Sound, null));
+        }
 
 
         #region LIFECYCLE

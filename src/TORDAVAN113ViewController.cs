@@ -358,10 +358,9 @@ namespace VELSARA
 					if (AppDelegate.Shared.BackgroundTask == UIBackgroundTaskIdentifier.Invalid)
 						AppDelegate.Shared.RegisterBackgroundTask();
 
-                        // lastCoord is read before the fields shift, so it is the fix stored as
-                        // _lastLocation by the previous update, two fixes behind the new one, and
-                        // it stays null until _lastLocation has been set once.
-                        CLLocationCoordinate2D? lastCoord = _lastLocation != null ? _lastLocation.Coordinate : (CLLocationCoordinate2D?)null;
+                        // lastCoord is read before the fields shift, so it is the previous fix, and
+                        // it stays null until the first fix has arrived.
+                        CLLocationCoordinate2D? lastCoord = _currentLocation != null ? _currentLocation.Coordinate : (CLLocationCoordinate2D?)null;
 						_lastLocation = _currentLocation;
 						_currentLocation = e.Locations.LastOrDefault();
 
@@ -491,12 +490,10 @@ namespace VELSARA
 		            pos.timestamp = formatedString.Replace(".", "/").Replace(" ", "T");
 		            pos.userId = 0;
 
-		            // The record with the current time goes only to documentStorage. The second
-		            // record, timestamped 2014-01-01 00:00:00, is the one added to the list and
-		            // the file.
+		            // One record goes to documentStorage; the second, with the same time of
+		            // storing, is the one added to the list and the file.
 		            documentStorage.StoreSceneOfAccident(pos);
 
-		            formatedString = string.Format("{0:G}", UnixTimeStampUtility.ConvertToTimestamp(new DateTime(2014, 1, 1, 0, 0, 0)));
 		            pos = new ClosedPositioModel();
 		            pos.sessionId = _overAllPositions[0].sessionId;
 		            pos.userName = _overAllPositions[0].userName;
@@ -524,7 +521,6 @@ namespace VELSARA
 
 		            documentStorage.StoreSceneOfAccident(pos);
 
-		            formatedString = string.Format("{0:G}", UnixTimeStampUtility.ConvertToTimestamp(new DateTime(2014, 1, 1, 0, 0, 0)));
 		            pos = new ClosedPositioModel();
 		            pos.sessionId = 0;
 		            pos.userName = Configuration.Configuration.GetSetting(ConfigurationSettings.SettingsKeyUsername);
@@ -960,7 +956,9 @@ namespace VELSARA
 		{
 			StateManager.Heading = e.NewHeading;
 
-			StateManager.PoiHeading = locationService.Bearing(new Core.Database.Location(nextLocation.Coordinate.Latitude, nextLocation.Coordinate.Longitude), Configuration.Configuration.GetSiteData());
+			// A heading can come before the first fix, which the bearing needs.
+			if (nextLocation != null)
+				StateManager.PoiHeading = locationService.Bearing(new Core.Database.Location(nextLocation.Coordinate.Latitude, nextLocation.Coordinate.Longitude), Configuration.Configuration.GetSiteData());
 
 		}
 
