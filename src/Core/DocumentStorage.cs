@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using VELSARA.Core.Storage;
 
@@ -16,22 +17,27 @@ namespace VELSARA.Core
 
 		public void StoreSceneOfAccident(ClosedPositioModel pos)
 		{
-			using (var db = Open())
-				db.Insert(pos);
+			Run(db => db.Insert(pos));
 		}
 
 		public void DeleteScenesOfAccident()
 		{
-			using (var db = Open())
-				db.DeleteAll<ClosedPositioModel>();
+			Run(db => db.Execute("delete from ClosedPositioModel"));
 		}
 
-		static Connection Open()
+		static void Run(Action<Connection> action)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(DatabasePath));
 			var db = new Connection(DatabasePath);
-			db.CreateTable<ClosedPositioModel>();
-			return db;
+			try
+			{
+				db.CreateTable<ClosedPositioModel>();
+				action(db);
+			}
+			finally
+			{
+				db.Close();
+			}
 		}
 	}
 
