@@ -99,6 +99,8 @@ namespace VELSARA
 			StartGPSTracking();
 			if (locationService.LocationManager != null)
 			{
+				// The last seen distance filter is the manager's own until it changes.
+				_distFilter = locationService.LocationManager.DistanceFilter;
 				locationService.LocationManager.LocationsUpdated += OnLocationsUpdated;
 				locationService.LocationManager.UpdatedHeading += OnHeadingUpdated;
 			}

@@ -972,6 +972,22 @@ namespace VELSARA
             {
 
             }
+
+            // The rows show the state the screen reloads them for: the carrier, the call and the stored location.
+            public override nint RowsInSection(UITableView tableview, nint section)
+            {
+                return StateManager.MapCamera.Marker == null ? 2 : 3;
+            }
+
+            public override UITableViewCell GetCell(UITableView tableView, NSIndexPath indexPath)
+            {
+                var cell = new UITableViewCell(UITableViewCellStyle.Default, "State");
+                var marker = StateManager.MapCamera.Marker;
+                cell.TextLabel.Text = indexPath.Row == 0 ? StateManager.CarrierName + " " + StateManager.CarrierMCC + " " + StateManager.CarrierMNC
+                    : indexPath.Row == 1 ? (StateManager.IsInCall ? "In a call" : "Not in a call")
+                    : "Stored location " + marker.Value.Latitude + ", " + marker.Value.Longitude;
+                return cell;
+            }
         }
 
         private void OnSettingsAlertClicked(object s, UIButtonEventArgs b)

@@ -10,7 +10,7 @@ namespace VELSARA.Core
 	{
 		public static string UIApplicationDidBecomeActiveNotification
 		{
-			get { return UIApplication.DidBecomeActiveNotification; }
+			get { return "UIApplicationDidBecomeActiveNotification"; }
 		}
 
 		public static void SubscribeNotification(string name, Action<NSNotification> handler)
@@ -26,13 +26,13 @@ namespace VELSARA.Core
 		{
 			var timer = new Timer(interval.TotalMilliseconds);
 			timer.Elapsed += (sender, e) => action();
+			timer.Start();
 			var delay = start - DateTime.Now;
 			Task.Delay(delay > TimeSpan.Zero ? delay : TimeSpan.Zero).ContinueWith(t =>
 			{
 				if (timer.Enabled)
 					action();
 			});
-			timer.Start();
 			return timer;
 		}
 	}

@@ -144,6 +144,10 @@ namespace Foundation
 		public override string Description => "(" + string.Join (", ", Items.Select (i => i?.ToString ())) + ")";
 	}
 
+	public class NSSet : NSObject
+	{
+	}
+
 	public class NSDictionary : NSObject
 	{
 		internal readonly Dictionary<string, NSObject> Items = new Dictionary<string, NSObject> ();

@@ -18,8 +18,17 @@ namespace ObjCRuntime
 		public static implicit operator IntPtr (NativeHandle value) => value.handle;
 	}
 
+	public enum Arch
+	{
+		DEVICE,
+		SIMULATOR,
+	}
+
 	public static class Runtime
 	{
+		/// <summary>This stand-in is a simulator: its positions, headings, calls and carrier are fed to it.</summary>
+		public static Arch Arch => Arch.SIMULATOR;
+
 		internal static Dictionary<string, Type> registered;
 
 		public static NSObject GetNSObject (NativeHandle ptr) => ptr == IntPtr.Zero ? null : (NSObject)GCHandle.FromIntPtr (ptr).Target;

@@ -20,6 +20,7 @@ namespace UIKit
 	public class UIApplication : UIResponder
 	{
 		readonly List<UILocalNotification> notifications = new List<UILocalNotification> ();
+		nint lastBackgroundTask;
 
 		public static UIApplication SharedApplication { get; private set; }
 
@@ -76,7 +77,11 @@ namespace UIKit
 			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationDidBecomeActiveNotification", app);
 		}
 
-		public bool CanOpenUrl (NSUrl url) => new [] { "tel", "http", "https", "mailto", "app-settings" }.Contains (url.Scheme?.ToLowerInvariant ());
+		/// <summary>Test hook: false makes the device one that cannot place calls (an iPad, an iPod), so it opens no tel: URL.</summary>
+		public bool CanPlaceCalls { get; set; } = true;
+
+		public bool CanOpenUrl (NSUrl url) => new [] { "tel", "http", "https", "mailto", "app-settings" }.Contains (url.Scheme?.ToLowerInvariant ())
+			&& (CanPlaceCalls || url.Scheme.ToLowerInvariant () != "tel");
 
 		/// <summary>Opens the URL (a tel: URL places a call); false if no app on the phone opens it.</summary>
 		public bool OpenUrl (NSUrl url)
@@ -91,6 +96,16 @@ namespace UIKit
 		public void ScheduleLocalNotification (UILocalNotification notification) => notifications.Add (notification);
 
 		public void CancelAllLocalNotifications () => notifications.Clear ();
+
+		/// <summary>The app never goes to the background here (nor is it suspended), so a background task's time never
+		/// runs out, its expiration handler is not called, and ending it releases nothing.</summary>
+		public nint BeginBackgroundTask (Action expirationHandler) => ++lastBackgroundTask;
+
+		public void EndBackgroundTask (nint taskId) { }
+
+		/// <summary>iOS asks the user once and answers the delegate with the settings; the user here allows them.</summary>
+		public void RegisterUserNotificationSettings (UIUserNotificationSettings notificationSettings) =>
+			Delegate.DidRegisterUserNotificationSettings (this, notificationSettings);
 	}
 
 	public class UIApplicationDelegate : UIResponder
@@ -106,8 +121,21 @@ namespace UIKit
 		public virtual void DidRegisterUserNotificationSettings (UIApplication application, UIUserNotificationSettings notificationSettings) { }
 	}
 
+	[Flags]
+	public enum UIUserNotificationType : ulong
+	{
+		None = 0,
+		Badge = 1,
+		Sound = 2,
+		Alert = 4,
+	}
+
 	public class UIUserNotificationSettings : NSObject
 	{
+		public UIUserNotificationType Types { get; private set; }
+
+		public static UIUserNotificationSettings GetSettingsForTypes (UIUserNotificationType types, NSSet categories) =>
+			new UIUserNotificationSettings { Types = types };
 	}
 
 	public class UILocalNotification : NSObject
@@ -591,6 +619,8 @@ namespace UIKit
 				imageView.Image = UIImage.FromBundle ((string)e.Attribute ("image"));
 				break;
 			case UITableView table:
+				if (e.Elements ().FirstOrDefault (h => (string)h.Attribute ("key") == "tableHeaderView") is XElement header)
+					table.TableHeaderView = Build (header, objects);
 				foreach (var prototype in e.Elements ("prototypes").Elements ())
 					table.Prototypes [(string)prototype.Attribute ("reuseIdentifier")] = () => BuildCell (prototype, objects);
 				break;
@@ -1203,6 +1233,11 @@ namespace UIKit
 		}
 	}
 
+	public enum UITableViewCellStyle
+	{
+		Default,
+	}
+
 	public class UITableViewCell : UIView
 	{
 		internal NSIndexPath IndexPath;
@@ -1213,7 +1248,15 @@ namespace UIKit
 			AddSubview (ContentView);
 		}
 
+		/// <summary>A cell of a standard style (only the default, one text label, is needed).</summary>
+		public UITableViewCell (UITableViewCellStyle style, string reuseIdentifier) : this ()
+		{
+			TextLabel = new UILabel ();
+			ContentView.AddSubview (TextLabel);
+		}
+
 		public UIView ContentView { get; }
+		public UILabel TextLabel { get; }
 		public bool Selected { get; set; }
 	}
 

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using AVFoundation;
+using CoreLocation;
+using CoreTelephony;
+using Foundation;
+using Newtonsoft.Json;
+using UIKit;
+using UserNotifications;
+using VELSARA.Core;
+using VELSARA.Core.Storage;
+using Xunit;
+
+namespace VELSARA.Tests
+{
+	public class TORDAVAN113Tests
+	{
+		// Launches the app and selects the second tab, the TORDAVAN113 screen; settings are made first, as in the phone's Settings.
+		static TORDAVAN113ViewController Open (params string[] settings)
+		{
+			var app = AppHost.Launch ();
+			return AppHost.OnMain (() => {
+				for (int i = 0; i < settings.Length; i += 2)
+					NSUserDefaults.StandardUserDefaults.SetString (settings [i + 1], settings [i]);
+				var tabs = (MyTabBarController)app.Window.RootViewController;
+				tabs.SelectedIndex = 1;
+				return (TORDAVAN113ViewController)((UINavigationController)tabs.SelectedViewController).TopViewController;
+			});
+		}
+
+		static T Outlet<T> (TORDAVAN113ViewController vc, string name) =>
+			(T)typeof (TORDAVAN113ViewController).GetProperty (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (vc);
+
+		static void Post (string name) => AppHost.OnMain (() => NSNotificationCenter.DefaultCenter.PostNotificationName (name, null));
+
+		static void Tap (TORDAVAN113ViewController vc, string button) =>
+			AppHost.OnMain (() => Outlet<UIButton> (vc, button).SendActionForControlEvents (UIControlEvent.TouchUpInside));
+
+		// Fixes are 5 m accurate unless told: one at the 1 m target that has not moved stops the updates.
+		static void Feed (double latitude, double longitude, double accuracy = 5, bool wait = true)
+		{
+			CLLocationManager.FeedLocation (new CLLocation (new CLLocationCoordinate2D (latitude, longitude), 0, accuracy, accuracy, 0, 0, (NSDate)DateTime.Now));
+			if (wait)
+				AppHost.WaitFor (() => PositionTracking.Shared.Location.Location?.Coordinate.Latitude == latitude);
+		}
+
+		static string StoreFile => Path.Combine (global::Configuration.Configuration.GetSetting (ConfigurationSettings.SettingsKeyFilePathToLocalDataContainer), ProjectConstants.FilePathSceneOfAccidentPositionFile);
+
+		static List<ClosedPositioModel> Stored () => JsonConvert.DeserializeObject<List<ClosedPositioModel>> (File.ReadAllText (StoreFile));
+
+		static int DatabaseRows ()
+		{
+			var db = new Connection (DocumentStorage.DatabasePath);
+			try {
+				return db.Table<ClosedPositioModel> ().Count;
+			} finally {
+				db.Close ();
+			}
+		}
+
+		[Fact]
+		public void CallButtonsShowTheConfiguredNumbersAndCallTheTappedOne ()
+		{
+			var vc = Open ();
+			AppHost.OnMain (() => {
+				Assert.Equal ("Fire", Outlet<UILabel> (vc, "labCallLeftInfo").Text);
+				Assert.Equal ("112", Outlet<UILabel> (vc, "labCallMiddleNumber").Text);
+				Assert.Equal ("Ambulance", Outlet<UILabel> (vc, "labCallRightInfo").Text);
+				Assert.False (Outlet<UIView> (vc, "viewCallArea").Hidden);
+			});
+			Tap (vc, "btnCallRight");
+			Tap (vc, "btnCallLeft");
+			Assert.Equal (new[] { "tel:113", "tel:110" }, UIApplication.SharedApplication.OpenedUrls);
+
+			// A device that cannot place calls hides the call area when the carrier is checked.
+			UIApplication.SharedApplication.CanPlaceCalls = false;
+			CTTelephonyNetworkInfo.FeedCarrier ("Telenor", "242", "01");
+			AppHost.WaitFor (() => Outlet<UIView> (vc, "viewCallArea").Hidden);
+		}
+
+		[Fact]
+		public void FlashlightFlashesTheTorchFor400Ms ()
+		{
+			var vc = Open ();
+			var torch = AVCaptureDevice.DefaultDeviceWithMediaType (AVMediaType.Video);
+			string Image () => Outlet<UIButton> (vc, "imgFlash").ImageForState (UIControlState.Normal)?.Description;
+			string Setting () => global::Configuration.Configuration.GetSetting (ConfigurationSettings.SettingsKeyIsFlashlightActive);
+			Tap (vc, "imgFlash");
+			AppHost.OnMain (() => {
+				Assert.Equal (AVCaptureTorchMode.On, torch.TorchMode);
+				Assert.Equal ("UIImage Light_Active", Image ());
+				Assert.Equal ("True", Setting ());
+				Assert.True (StateManager.IsFlashOn);
+			});
+			AppHost.WaitFor (() => torch.TorchMode == AVCaptureTorchMode.Off, 2000);
+			AppHost.OnMain (() => Assert.Equal ("UIImage Light_Passiv", Image ()));
+			Assert.Equal ("False", Setting ());
+		}
+
+		[Fact]
+		public void SceneOfAccidentPositionsAreStoredLoadedAndDeleted ()
+		{
+			var vc = Open ();
+			Feed (59.0, 10.0);
+			Post ("LocationRemoveEventOccured");
+			Post ("LocationRemoveEventOccured");
+			var stored = Stored ();
+			Assert.Equal (2, stored.Count);
+			var now = UnixTimeStampUtility.ConvertToTimestamp (DateTime.Now);
+			Assert.All (stored, p => Assert.InRange (double.Parse (p.timestamp), now - 60, now));
+			Assert.Equal (2, DatabaseRows ());
+			Assert.Null (StateManager.MapCamera.Marker);
+
+			// The scene tab loads the stored list: the next position continues its session.
+			File.WriteAllText (StoreFile, JsonConvert.SerializeObject (new[] { new ClosedPositioModel { sessionId = 7, userName = "ann" } }));
+			Post ("SceneOfAccidentTabSelectedOccured");
+			Post ("LocationRemoveEventOccured");
+			Assert.Equal (new[] { 7, 7 }, Stored ().Select (p => p.sessionId));
+
+			Post ("DeleteStoredLocation");
+			Assert.False (File.Exists (StoreFile));
+			Assert.Equal (0, DatabaseRows ());
+
+			// With the scene state on, a move outside the marker's region moves the marker.
+			Feed (59.001, 10.0);
+			Feed (59.002, 10.0);
+			AppHost.WaitFor (() => StateManager.MapCamera.Marker?.Latitude == 59.002);
+		}
+
+		[Fact]
+		public void SceneOfAccidentStoreMakesAMissingFolderAndKeepsTheListOnAnEmptyFile ()
+		{
+			var container = Path.Combine (Path.GetTempPath (), "velsara-test-" + Guid.NewGuid ().ToString ("N"), "container");
+			Open (ConfigurationSettings.SettingsKeyFilePathToLocalDataContainer, container, ConfigurationSettings.SettingsKeyUsername, "bob");
+			Feed (58.0, 9.0);
+			Post ("SceneOfAccidentTabSelectedOccured");
+			Post ("LocationRemoveEventOccured");
+			Assert.Equal ("bob", Assert.Single (Stored ()).userName);
+			Assert.Equal (1, DatabaseRows ());
+
+			File.WriteAllText (StoreFile, "");
+			Post ("SceneOfAccidentTabSelectedOccured");
+			Post ("LocationRemoveEventOccured");
+			Assert.Equal (2, Stored ().Count);
+		}
+
+		[Fact]
+		public void RemindersAreScheduledWithNotificationsAcceptedAndAnEmergencyNumber ()
+		{
+			UNUserNotificationCenter.Current.RemoveAllPendingNotificationRequests ();
+			Open (ConfigurationSettings.SettingsKeyNotificationAccepted, "True", ConfigurationSettings.SettingsKeyPhoneNumberEmergency, "113");
+			UNNotificationRequest[] Pending () {
+				UNNotificationRequest[] requests = null;
+				UNUserNotificationCenter.Current.GetPendingNotificationRequests (r => requests = r);
+				return requests.Where (r => r.Identifier == ProjectConstants.NotificationLocalIdentifierWarningCallCenter).ToArray ();
+			}
+			AppHost.WaitFor (() => UIApplication.SharedApplication.ScheduledLocalNotifications.Length == 1);
+			var request = Assert.Single (Pending ());
+			var legacy = UIApplication.SharedApplication.ScheduledLocalNotifications [0];
+			Assert.Equal ("Reminder: Remember to contact the 113 emergency centre", legacy.AlertTitle + ": " + legacy.AlertBody);
+
+			// The next check replaces the pending reminder.
+			Post ("UIApplicationDidBecomeActiveNotification");
+			AppHost.WaitFor (() => UIApplication.SharedApplication.ScheduledLocalNotifications.Length == 2);
+			Assert.NotSame (request, Assert.Single (Pending ()));
+		}
+
+		[Fact]
+		public void TrackingGivesTheSiteBearingTheCarrierAndTheCallState ()
+		{
+			Open ();
+			CTTelephonyNetworkInfo.FeedCarrier ("Telia", "242", "02");
+			Feed (58.5, 10.7522);
+			CLLocationManager.FeedHeading (45);
+			AppHost.WaitFor (() => StateManager.Heading?.TrueHeading == 45);
+			Assert.Equal (0, StateManager.PoiHeading, 6);
+			Feed (60.5, 10.7522);
+			Assert.Equal (180, StateManager.PoiHeading, 6);
+			Assert.Equal (59.9139, StateManager.MapCamera.Target.Latitude);
+			Assert.Equal (new[] { "Telia", "242", "02" }, new[] { StateManager.CarrierName, StateManager.CarrierMCC, StateManager.CarrierMNC });
+
+			CTCallCenter.FeedCall (CTCall.StateDialing);
+			Assert.True (StateManager.IsInCall);
+			CTCallCenter.FeedCall (CTCall.StateDisconnected);
+			Assert.False (StateManager.IsInCall);
+			CTCallCenter.FeedCall (CTCall.StateConnected);
+			Assert.True (StateManager.IsInCall);
+
+			// Standing still (compared with the previous fix) at the accuracy target stops the updates.
+			Feed (60.5, 10.7522, 0.5);
+			Feed (61, 10, wait: false);
+			AppHost.OnMain (() => Assert.Equal (60.5, PositionTracking.Shared.Location.Location.Coordinate.Latitude));
+		}
+
+		[Fact]
+		public void BecomingActiveChecksTheSettingsAgain ()
+		{
+			var vc = Open ();
+			AppHost.OnMain (() => Assert.False (Outlet<UIButton> (vc, "btnCallMiddle").Selected));
+			AppHost.OnMain (() => NSUserDefaults.StandardUserDefaults.SetString ("112", ConfigurationSettings.SettingsKeyPhoneNumberEmergency));
+			Post ("UIApplicationDidBecomeActiveNotification");
+			AppHost.OnMain (() => Assert.True (Outlet<UIButton> (vc, "btnCallMiddle").Selected));
+		}
+	}
+}
