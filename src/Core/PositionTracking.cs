@@ -68,10 +68,7 @@ namespace VELSARA.Core
 			geocoder.ReverseGeocodeLocation(location, (placemarks, error) =>
 			{
 				if (error != null)
-				{
-					Console.WriteLine("Reverse geocoding failed: " + error.Description);
-					return;
-				}
+					Console.WriteLine("Reverse geocoding found no address: " + error.Description);
 				var place = placemarks?.FirstOrDefault();
 				callback(place == null ? null : string.Join(" ", new[] { place.Thoroughfare, place.SubThoroughfare, place.PostalCode, place.Locality }.Where(s => !string.IsNullOrEmpty(s))));
 			});

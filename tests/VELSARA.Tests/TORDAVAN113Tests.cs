@@ -177,8 +177,10 @@ namespace VELSARA.Tests
 			CLLocationManager.FeedHeading (45);
 			AppHost.WaitFor (() => StateManager.Heading?.TrueHeading == 45);
 			Assert.Equal (0, StateManager.PoiHeading, 6);
+			CLGeocoder.AddPlace (new CLCircularRegion (new CLLocationCoordinate2D (60.5, 10.7522), 100, "x"), "Storgata", "1", "2815", "Gjøvik");
 			Feed (60.5, 10.7522);
 			Assert.Equal (180, StateManager.PoiHeading, 6);
+			AppHost.WaitFor (() => StateManager.NLCurrentAddress == "Storgata 1 2815 Gjøvik");
 			Assert.Equal (59.9139, StateManager.MapCamera.Target.Latitude);
 			Assert.Equal (new[] { "Telia", "242", "02" }, new[] { StateManager.CarrierName, StateManager.CarrierMCC, StateManager.CarrierMNC });
 
