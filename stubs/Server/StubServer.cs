@@ -33,6 +33,10 @@ namespace VELSARA.Server
 			Url = "http://127.0.0.1:" + port;
 			listener.Prefixes.Add (Url + "/");
 			// The servers' endpoints, one Map call each:
+			Registration.Map (this);
+			Directions.Map (this);
+			Newsletter.Map (this);
+			Videos.Map (this);
 		}
 
 		/// <summary>Starts a server on the port given (0: a free one) and returns it.</summary>
@@ -96,10 +100,15 @@ namespace VELSARA.Server
 				result = new { error = e.Message };
 			}
 			var bytes = Encoding.UTF8.GetBytes (JsonConvert.SerializeObject (result));
-			context.Response.StatusCode = status;
-			context.Response.ContentType = "application/json";
-			context.Response.OutputStream.Write (bytes, 0, bytes.Length);
-			context.Response.Close ();
+			try {
+				context.Response.StatusCode = status;
+				context.Response.ContentType = "application/json";
+				context.Response.OutputStream.Write (bytes, 0, bytes.Length);
+				context.Response.Close ();
+			} catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException) {
+				// The server was stopped, or the client went away, before the answer was out.
+				Console.WriteLine ("Answer to " + request.Url.AbsolutePath + " not sent: " + e.Message);
+			}
 		}
 	}
 }

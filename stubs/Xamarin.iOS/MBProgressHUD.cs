@@ -8,6 +8,8 @@ namespace MBProgressHUD
 	public enum MBProgressHUDMode
 	{
 		Indeterminate = 0,
+		CustomView = 4,
+		Text = 5,
 	}
 
 	public enum MBProgressHUDAnimation
@@ -23,6 +25,7 @@ namespace MBProgressHUD
 		}
 
 		public string LabelText { get; set; }
+		public UIView CustomView { get; set; }
 		public MBProgressHUDMode Mode { get; set; }
 		public MBProgressHUDAnimation AnimationType { get; set; }
 		public bool RemoveFromSuperViewOnHide { get; set; }
@@ -39,5 +42,9 @@ namespace MBProgressHUD
 			if (RemoveFromSuperViewOnHide)
 				RemoveFromSuperview ();
 		}
+
+		/// <summary>Hides the HUD on the main loop once the delay (seconds) has passed.</summary>
+		public void Hide (bool animated, double delay) =>
+			System.Threading.Tasks.Task.Delay (TimeSpan.FromSeconds (delay)).ContinueWith (_ => BeginInvokeOnMainThread (() => Hide (animated)));
 	}
 }

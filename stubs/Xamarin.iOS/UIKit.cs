@@ -976,6 +976,13 @@ namespace UIKit
 			CustomView = customView;
 		}
 
+		public UIBarButtonItem (UIImage image, UIBarButtonItemStyle style, EventHandler handler)
+		{
+			Image = image;
+			Style = style;
+			Clicked += handler;
+		}
+
 		public UIBarButtonItem (string title, UIBarButtonItemStyle style, EventHandler handler)
 		{
 			Title = title;
@@ -984,6 +991,7 @@ namespace UIKit
 		}
 
 		public string Title { get; set; }
+		public UIImage Image { get; set; }
 		public UIBarButtonItemStyle Style { get; set; }
 		public UIView CustomView { get; set; }
 
@@ -1130,8 +1138,13 @@ namespace UIKit
 	{
 		readonly Dictionary<UIControlState, string> titles = new Dictionary<UIControlState, string> ();
 		readonly Dictionary<UIControlState, UIImage> images = new Dictionary<UIControlState, UIImage> ();
+		readonly Dictionary<UIControlState, UIColor> titleColors = new Dictionary<UIControlState, UIColor> ();
 
 		public void SetTitle (string title, UIControlState forState) => titles [forState] = title;
+
+		public void SetTitleColor (UIColor color, UIControlState forState) => titleColors [forState] = color;
+
+		public UIColor TitleColor (UIControlState state) => titleColors.GetValueOrDefault (state);
 
 		public void SetImage (UIImage image, UIControlState forState) => images [forState] = image;
 
@@ -1148,11 +1161,18 @@ namespace UIKit
 		public string Text { get; set; } = "";
 		public string Placeholder { get; set; }
 		public UIView LeftView { get; set; }
+		public UITextFieldViewMode LeftViewMode { get; set; }
 		public UIView InputAccessoryView { get; set; }
 		public NSString TextContentType { get; set; }
 
 		/// <summary>Asked when the user taps the keyboard's return key.</summary>
 		public UITextFieldCondition ShouldReturn { get; set; }
+	}
+
+	public enum UITextFieldViewMode : long
+	{
+		Never = 0,
+		Always = 3,
 	}
 
 	public static class UITextContentType

@@ -21,6 +21,7 @@ namespace VELSARA.Tests
 		// Launches the app and selects the second tab, the TORDAVAN113 screen; settings are made first, as in the phone's Settings.
 		static TORDAVAN113ViewController Open (params string[] settings)
 		{
+			Feed (0, 0, wait: false);
 			var app = AppHost.Launch ();
 			return AppHost.OnMain (() => {
 				for (int i = 0; i < settings.Length; i += 2)
@@ -173,9 +174,8 @@ namespace VELSARA.Tests
 		{
 			Open ();
 			CTTelephonyNetworkInfo.FeedCarrier ("Telia", "242", "02");
+			// (No heading is fed: a heading fed once stays with the phone, and the info screen's tests expect none.)
 			Feed (58.5, 10.7522);
-			CLLocationManager.FeedHeading (45);
-			AppHost.WaitFor (() => StateManager.Heading?.TrueHeading == 45);
 			Assert.Equal (0, StateManager.PoiHeading, 6);
 			CLGeocoder.AddPlace (new CLCircularRegion (new CLLocationCoordinate2D (60.5, 10.7522), 100, "x"), "Storgata", "1", "2815", "Gjøvik");
 			Feed (60.5, 10.7522);
