@@ -98,7 +98,7 @@ namespace VELSARA
 		/// <summary>Every 500 ms the address button's glow turns on or off.</summary>
 		void GPSTickAndToggleEmailGlow(object sender, ElapsedEventArgs e)
 		{
-			this.InvokeOnMainThread(() =>
+			this.BeginInvokeOnMainThread(() =>
 				{
 					this.glowEmailOnOffRepeater = !this.glowEmailOnOffRepeater;
 					this.AnimationGoToColor(this.glowEmailOnOffRepeater ? Colors.Primary : Colors.RedE1, this.btnAddress);
@@ -109,7 +109,7 @@ namespace VELSARA
 		/// <summary>Once, 4 s after the call buttons show: the settings ("No Ringing") button glows red.</summary>
 		void GPSTickAndToggleNoRingingButtonGlow(object sender, ElapsedEventArgs e)
 		{
-			this.InvokeOnMainThread(() =>
+			this.BeginInvokeOnMainThread(() =>
 				{
 					this.glowOnOff = !this.glowOnOff;
 					this.SettingsGlow(this.btnSettings, this.glowOnOff);

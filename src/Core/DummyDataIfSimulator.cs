@@ -3,8 +3,9 @@ using ObjCRuntime;
 namespace VELSARA.Core
 {
 	/// <summary>
-	/// The app's account at the position proxy (key and PIN, Info.plist settings), and the simulator check: the
-	/// simulator has no GPS, so there the app runs on dummy data and starts no location services.
+	/// The app's account at the position proxy (key and PIN, Info.plist settings), and the simulator's dummy data: on
+	/// the simulator, the setting SimulatorDummyData runs the app on that account alone, without location services;
+	/// else the simulator's location setting feeds them.
 	/// </summary>
 	public static class DummyDataIfSimulator
 	{
@@ -20,7 +21,7 @@ namespace VELSARA.Core
 
 		public static bool SetupSimulatorDummyData()
 		{
-			return Runtime.Arch == Arch.SIMULATOR;
+			return Runtime.Arch == Arch.SIMULATOR && TORDAVANConfig.BoolSetting("SimulatorDummyData");
 		}
 	}
 }

@@ -34,6 +34,10 @@ namespace VELSARA.Server
 			listener.Prefixes.Add (Url + "/");
 			// The servers' endpoints, one Map call each:
 			Proxy.Map (this);
+			Registration.Map (this);
+			Directions.Map (this);
+			Newsletter.Map (this);
+			Videos.Map (this);
 		}
 
 		/// <summary>Starts a server on the port given (0: a free one) and returns it.</summary>
@@ -102,8 +106,9 @@ namespace VELSARA.Server
 				context.Response.ContentType = "application/json";
 				context.Response.OutputStream.Write (bytes, 0, bytes.Length);
 				context.Response.Close ();
-			} catch (HttpListenerException) {
-				// The server was stopped, or the caller went away, while it was answered: nobody is left to answer.
+			} catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException) {
+				// The server was stopped, or the client went away, before the answer was out.
+				Console.WriteLine ("Answer to " + request.Url.AbsolutePath + " not sent: " + e.Message);
 			}
 		}
 	}

@@ -26,8 +26,8 @@ namespace ObjCRuntime
 
 	public static class Runtime
 	{
-		/// <summary>What the app runs on: the stand-in is a phone.</summary>
-		public static Arch Arch => Arch.DEVICE;
+		/// <summary>This stand-in is a simulator: its positions, headings, calls and carrier are fed to it.</summary>
+		public static Arch Arch => Arch.SIMULATOR;
 
 		internal static Dictionary<string, Type> registered;
 

@@ -20,6 +20,7 @@ namespace UIKit
 	public class UIApplication : UIResponder
 	{
 		readonly List<UILocalNotification> notifications = new List<UILocalNotification> ();
+		nint lastBackgroundTask;
 
 		public static UIApplication SharedApplication { get; private set; }
 
@@ -76,7 +77,11 @@ namespace UIKit
 			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationDidBecomeActiveNotification", app);
 		}
 
-		public bool CanOpenUrl (NSUrl url) => new [] { "tel", "http", "https", "mailto", "app-settings" }.Contains (url.Scheme?.ToLowerInvariant ());
+		/// <summary>Test hook: false makes the device one that cannot place calls (an iPad, an iPod), so it opens no tel: URL.</summary>
+		public bool CanPlaceCalls { get; set; } = true;
+
+		public bool CanOpenUrl (NSUrl url) => new [] { "tel", "http", "https", "mailto", "app-settings" }.Contains (url.Scheme?.ToLowerInvariant ())
+			&& (CanPlaceCalls || url.Scheme.ToLowerInvariant () != "tel");
 
 		/// <summary>Opens the URL (a tel: URL places a call); false if no app on the phone opens it.</summary>
 		public bool OpenUrl (NSUrl url)
@@ -119,6 +124,16 @@ namespace UIKit
 		public void ScheduleLocalNotification (UILocalNotification notification) => notifications.Add (notification);
 
 		public void CancelAllLocalNotifications () => notifications.Clear ();
+
+		/// <summary>The app never goes to the background here (nor is it suspended), so a background task's time never
+		/// runs out, its expiration handler is not called, and ending it releases nothing.</summary>
+		public nint BeginBackgroundTask (Action expirationHandler) => ++lastBackgroundTask;
+
+		public void EndBackgroundTask (nint taskId) { }
+
+		/// <summary>iOS asks the user once and answers the delegate with the settings; the user here allows them.</summary>
+		public void RegisterUserNotificationSettings (UIUserNotificationSettings notificationSettings) =>
+			Delegate.DidRegisterUserNotificationSettings (this, notificationSettings);
 	}
 
 	public class UIApplicationDelegate : UIResponder
@@ -134,8 +149,21 @@ namespace UIKit
 		public virtual void DidRegisterUserNotificationSettings (UIApplication application, UIUserNotificationSettings notificationSettings) { }
 	}
 
+	[Flags]
+	public enum UIUserNotificationType : ulong
+	{
+		None = 0,
+		Badge = 1,
+		Sound = 2,
+		Alert = 4,
+	}
+
 	public class UIUserNotificationSettings : NSObject
 	{
+		public UIUserNotificationType Types { get; private set; }
+
+		public static UIUserNotificationSettings GetSettingsForTypes (UIUserNotificationType types, NSSet categories) =>
+			new UIUserNotificationSettings { Types = types };
 	}
 
 	public class UILocalNotification : NSObject
@@ -621,6 +649,8 @@ namespace UIKit
 				imageView.Image = UIImage.FromBundle ((string)e.Attribute ("image"));
 				break;
 			case UITableView table:
+				if (e.Elements ().FirstOrDefault (h => (string)h.Attribute ("key") == "tableHeaderView") is XElement header)
+					table.TableHeaderView = Build (header, objects);
 				foreach (var prototype in e.Elements ("prototypes").Elements ())
 					table.Prototypes [(string)prototype.Attribute ("reuseIdentifier")] = () => BuildCell (prototype, objects);
 				break;
@@ -976,6 +1006,13 @@ namespace UIKit
 			CustomView = customView;
 		}
 
+		public UIBarButtonItem (UIImage image, UIBarButtonItemStyle style, EventHandler handler)
+		{
+			Image = image;
+			Style = style;
+			Clicked += handler;
+		}
+
 		public UIBarButtonItem (string title, UIBarButtonItemStyle style, EventHandler handler)
 		{
 			Title = title;
@@ -984,6 +1021,7 @@ namespace UIKit
 		}
 
 		public string Title { get; set; }
+		public UIImage Image { get; set; }
 		public UIBarButtonItemStyle Style { get; set; }
 		public UIView CustomView { get; set; }
 
@@ -1136,7 +1174,7 @@ namespace UIKit
 
 		public void SetTitleColor (UIColor color, UIControlState forState) => titleColors [forState] = color;
 
-		public UIColor TitleColor (UIControlState state) => titleColors.TryGetValue (state, out var color) ? color : titleColors.GetValueOrDefault (UIControlState.Normal);
+		public UIColor TitleColor (UIControlState state) => titleColors.GetValueOrDefault (state);
 
 		public void SetImage (UIImage image, UIControlState forState) => images [forState] = image;
 
@@ -1153,11 +1191,18 @@ namespace UIKit
 		public string Text { get; set; } = "";
 		public string Placeholder { get; set; }
 		public UIView LeftView { get; set; }
+		public UITextFieldViewMode LeftViewMode { get; set; }
 		public UIView InputAccessoryView { get; set; }
 		public NSString TextContentType { get; set; }
 
 		/// <summary>Asked when the user taps the keyboard's return key.</summary>
 		public UITextFieldCondition ShouldReturn { get; set; }
+	}
+
+	public enum UITextFieldViewMode : long
+	{
+		Never = 0,
+		Always = 3,
 	}
 
 	public static class UITextContentType
@@ -1238,6 +1283,11 @@ namespace UIKit
 		}
 	}
 
+	public enum UITableViewCellStyle
+	{
+		Default,
+	}
+
 	public class UITableViewCell : UIView
 	{
 		internal NSIndexPath IndexPath;
@@ -1248,7 +1298,15 @@ namespace UIKit
 			AddSubview (ContentView);
 		}
 
+		/// <summary>A cell of a standard style (only the default, one text label, is needed).</summary>
+		public UITableViewCell (UITableViewCellStyle style, string reuseIdentifier) : this ()
+		{
+			TextLabel = new UILabel ();
+			ContentView.AddSubview (TextLabel);
+		}
+
 		public UIView ContentView { get; }
+		public UILabel TextLabel { get; }
 		public bool Selected { get; set; }
 	}
 

@@ -184,7 +184,11 @@ namespace VELSARA.Tests
 				Assert.Equal (PositionType.Emergency, Get<int> ("positionType"));
 			});
 			Feed (55.41, 12.4);
-			AppHost.WaitFor (() => (double)Calls () [0] ["latitude"] == 55.41 && (int)Calls () [0] ["tracked"] > 0, 3000);
+			var until = DateTime.UtcNow.AddSeconds (3);
+			while (!((double)Calls () [0] ["latitude"] == 55.41 && (int)Calls () [0] ["tracked"] > 0)) {
+				Assert.True (DateTime.UtcNow < until, "No tracked position came");
+				System.Threading.Thread.Sleep (50);
+			}
 		}
 
 		[Fact]
