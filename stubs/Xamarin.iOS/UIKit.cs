@@ -20,6 +20,7 @@ namespace UIKit
 	public class UIApplication : UIResponder
 	{
 		readonly List<UILocalNotification> notifications = new List<UILocalNotification> ();
+		nint lastBackgroundTask;
 
 		public static UIApplication SharedApplication { get; private set; }
 
@@ -76,7 +77,11 @@ namespace UIKit
 			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationDidBecomeActiveNotification", app);
 		}
 
-		public bool CanOpenUrl (NSUrl url) => new [] { "tel", "http", "https", "mailto", "app-settings" }.Contains (url.Scheme?.ToLowerInvariant ());
+		/// <summary>Test hook: false makes the device one that cannot place calls (an iPad, an iPod), so it opens no tel: URL.</summary>
+		public bool CanPlaceCalls { get; set; } = true;
+
+		public bool CanOpenUrl (NSUrl url) => new [] { "tel", "http", "https", "mailto", "app-settings" }.Contains (url.Scheme?.ToLowerInvariant ())
+			&& (CanPlaceCalls || url.Scheme.ToLowerInvariant () != "tel");
 
 		/// <summary>Opens the URL (a tel: URL places a call); false if no app on the phone opens it.</summary>
 		public bool OpenUrl (NSUrl url)
@@ -88,9 +93,47 @@ namespace UIKit
 			return true;
 		}
 
+		/// <summary>Opens the URL as OpenUrl does; the completion gets the result on the main loop's next turn.</summary>
+		public void OpenUrl (NSUrl url, NSDictionary options, Action<bool> completion)
+		{
+			var opened = OpenUrl (url);
+			if (completion != null)
+				MainLoop.BeginInvoke (() => completion (opened));
+		}
+
+		/// <summary>Test hook (on the main thread): the home button sends the app to the background, as iOS tells it.</summary>
+		public void EnterBackground ()
+		{
+			Console.WriteLine ("[iOS] app goes to the background");
+			Delegate.OnResignActivation (this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationWillResignActiveNotification", this);
+			Delegate.DidEnterBackground (this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationDidEnterBackgroundNotification", this);
+		}
+
+		/// <summary>Test hook (on the main thread): the app's icon brings it back to the foreground, as iOS tells it.</summary>
+		public void EnterForeground ()
+		{
+			Console.WriteLine ("[iOS] app comes to the foreground");
+			Delegate.WillEnterForeground (this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationWillEnterForegroundNotification", this);
+			Delegate.OnActivated (this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName ("UIApplicationDidBecomeActiveNotification", this);
+		}
+
 		public void ScheduleLocalNotification (UILocalNotification notification) => notifications.Add (notification);
 
 		public void CancelAllLocalNotifications () => notifications.Clear ();
+
+		/// <summary>The app never goes to the background here (nor is it suspended), so a background task's time never
+		/// runs out, its expiration handler is not called, and ending it releases nothing.</summary>
+		public nint BeginBackgroundTask (Action expirationHandler) => ++lastBackgroundTask;
+
+		public void EndBackgroundTask (nint taskId) { }
+
+		/// <summary>iOS asks the user once and answers the delegate with the settings; the user here allows them.</summary>
+		public void RegisterUserNotificationSettings (UIUserNotificationSettings notificationSettings) =>
+			Delegate.DidRegisterUserNotificationSettings (this, notificationSettings);
 	}
 
 	public class UIApplicationDelegate : UIResponder
@@ -106,8 +149,21 @@ namespace UIKit
 		public virtual void DidRegisterUserNotificationSettings (UIApplication application, UIUserNotificationSettings notificationSettings) { }
 	}
 
+	[Flags]
+	public enum UIUserNotificationType : ulong
+	{
+		None = 0,
+		Badge = 1,
+		Sound = 2,
+		Alert = 4,
+	}
+
 	public class UIUserNotificationSettings : NSObject
 	{
+		public UIUserNotificationType Types { get; private set; }
+
+		public static UIUserNotificationSettings GetSettingsForTypes (UIUserNotificationType types, NSSet categories) =>
+			new UIUserNotificationSettings { Types = types };
 	}
 
 	public class UILocalNotification : NSObject
@@ -326,6 +382,8 @@ namespace UIKit
 		public UIViewController PopViewController (bool animated) => stack.Count < 2 ? null : PopTo (stack.Count - 1, animated) [0];
 
 		public UIViewController[] PopToRootViewController (bool animated) => PopTo (1, animated);
+
+		public UIViewController[] PopToViewController (UIViewController viewController, bool animated) => PopTo (stack.IndexOf (viewController) + 1, animated);
 
 		public void SetNavigationBarHidden (bool hidden, bool animated) => NavigationBar.Hidden = hidden;
 
@@ -591,6 +649,8 @@ namespace UIKit
 				imageView.Image = UIImage.FromBundle ((string)e.Attribute ("image"));
 				break;
 			case UITableView table:
+				if (e.Elements ().FirstOrDefault (h => (string)h.Attribute ("key") == "tableHeaderView") is XElement header)
+					table.TableHeaderView = Build (header, objects);
 				foreach (var prototype in e.Elements ("prototypes").Elements ())
 					table.Prototypes [(string)prototype.Attribute ("reuseIdentifier")] = () => BuildCell (prototype, objects);
 				break;
@@ -1223,6 +1283,11 @@ namespace UIKit
 		}
 	}
 
+	public enum UITableViewCellStyle
+	{
+		Default,
+	}
+
 	public class UITableViewCell : UIView
 	{
 		internal NSIndexPath IndexPath;
@@ -1233,7 +1298,15 @@ namespace UIKit
 			AddSubview (ContentView);
 		}
 
+		/// <summary>A cell of a standard style (only the default, one text label, is needed).</summary>
+		public UITableViewCell (UITableViewCellStyle style, string reuseIdentifier) : this ()
+		{
+			TextLabel = new UILabel ();
+			ContentView.AddSubview (TextLabel);
+		}
+
 		public UIView ContentView { get; }
+		public UILabel TextLabel { get; }
 		public bool Selected { get; set; }
 	}
 
@@ -1268,6 +1341,7 @@ namespace UIKit
 		public static UIColor Clear { get; } = new UIColor (0, 0, 0, 0);
 
 		public static UIColor FromRGB (int red, int green, int blue) => new UIColor (red / 255f, green / 255f, blue / 255f, 1);
+		public static UIColor FromRGBA (int red, int green, int blue, int alpha) => new UIColor (red / 255f, green / 255f, blue / 255f, alpha / 255f);
 
 		public CGColor CGColor { get; }
 
