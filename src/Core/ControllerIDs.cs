@@ -5,5 +5,6 @@ namespace VELSARA.Core
 	{
 		public const string TORDAVANSettingsWithNRDBController = "TORDAVANSettingsWithNRDBViewController";
 		public const string MobileRegistrerController = "RegisterMobileController";
+		public const string MemberController = "MemberViewController";
 	}
 }
