@@ -181,12 +181,6 @@ namespace CoreLocation
 				manager.Deliver (heading);
 		}
 
-		/// <summary>Test hook: the user's answer in the location settings.</summary>
-		public static void SetStatus (CLAuthorizationStatus status)
-		{
-			Status = status;
-		}
-
 		public void RequestWhenInUseAuthorization ()
 		{
 			if (Status == CLAuthorizationStatus.NotDetermined)

@@ -365,14 +365,11 @@ namespace Foundation
 		public void SetString (string value, string defaultName) => Set (defaultName, NSObject.FromObject (value));
 		public void SetBool (bool value, string defaultName) => Set (defaultName, new NSNumber (value));
 		public void SetInt (nint value, string defaultName) => Set (defaultName, new NSNumber ((long)value));
-		public void SetDouble (double value, string defaultName) => Set (defaultName, new NSNumber (value));
 		public override void SetValueForKey (NSObject value, NSString key) => Set (key, value);
 		public void RemoveObject (string defaultName) => Set (defaultName, null);
 
 		public string StringForKey (string defaultName) => Get (defaultName) is NSObject v && (v is NSString || v is NSNumber) ? v.ToString () : null;
 		public bool BoolForKey (string defaultName) => Get (defaultName) is NSString s ? s == "YES" || s == "true" || Number (s) != 0 : Number (Get (defaultName)) != 0;
-		public nint IntForKey (string defaultName) => (nint)Number (Get (defaultName));
-		public double DoubleForKey (string defaultName) => Number (Get (defaultName));
 		public NSDictionary DictionaryForKey (string defaultName) => Get (defaultName) as NSDictionary;
 		public override NSObject ValueForKey (NSString key) => Get (key);
 

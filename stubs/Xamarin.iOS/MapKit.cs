@@ -72,7 +72,6 @@ namespace MapKit
 		public event EventHandler<MKDidFinishRenderingMapEventArgs> DidFinishRenderingMap;
 
 		public MKCoordinateRegion Region { get; private set; }
-		public CLLocationCoordinate2D CenterCoordinate { get { return Region.Center; } }
 
 		public void SetRegion (MKCoordinateRegion region, bool animated)
 		{

@@ -185,8 +185,6 @@ namespace UIKit
 	{
 		internal static UIResponder firstResponder;
 
-		public bool IsFirstResponder => firstResponder == this;
-
 		public virtual bool BecomeFirstResponder ()
 		{
 			firstResponder = this;
@@ -255,7 +253,6 @@ namespace UIKit
 		public UIViewController PresentedViewController { get; private set; }
 		public UIViewController PresentingViewController => presenting ?? Parent?.PresentingViewController;
 		public UINavigationController NavigationController => Ancestor<UINavigationController> ();
-		public UITabBarController TabBarController => Ancestor<UITabBarController> ();
 
 		public virtual void ViewDidLoad () { }
 		public virtual void ViewWillAppear (bool animated) { }
@@ -351,7 +348,6 @@ namespace UIKit
 
 		public UINavigationBar NavigationBar { get; }
 		public UIViewController TopViewController => stack.LastOrDefault ();
-		public UIViewController VisibleViewController => PresentedViewController ?? TopViewController;
 		internal override UIViewController ShownChild => TopViewController;
 
 		public UIViewController[] ViewControllers
@@ -458,7 +454,6 @@ namespace UIKit
 
 		public string Message { get; set; }
 		public UIAlertControllerStyle PreferredStyle { get; private set; }
-		public UIAlertAction[] Actions => actions.ToArray ();
 
 		public void AddAction (UIAlertAction action) => actions.Add (action);
 
@@ -642,7 +637,6 @@ namespace UIKit
 				toggle.On = Yes (e, "on");
 				break;
 			case UISegmentedControl segments:
-				segments.Titles.AddRange (e.Elements ("segments").Elements ().Select (s => (string)s.Attribute ("title")));
 				segments.SelectedSegment = (nint)Number (e, "selectedSegmentIndex", -1);
 				break;
 			case UIImageView imageView when e.Attribute ("image") != null:
@@ -925,15 +919,11 @@ namespace UIKit
 
 	public class UITextView : UIScrollView
 	{
-		NSTextContainer container;
 
 		public string Text { get; set; } = "";
 		public UIColor TextColor { get; set; } = UIColor.Black;
 		public UIFont Font { get; set; } = UIFont.FromName ("System", 12);
 		public NSLayoutManager LayoutManager { get; } = new NSLayoutManager ();
-
-		/// <summary>The text is laid out at the view's width, unlimited in height.</summary>
-		public NSTextContainer TextContainer => container ??= new NSTextContainer { Size = new CGSize (Frame.Width, nfloat.MaxValue) };
 	}
 
 	public class UIImageView : UIView
@@ -1076,8 +1066,6 @@ namespace UIKit
 
 		public event EventHandler<UIButtonEventArgs> Clicked;
 
-		public string ButtonTitle (nint index) => buttons [(int)index];
-
 		public void Show ()
 		{
 			Console.WriteLine ("[iOS] alert: " + Title + " - " + Message);
@@ -1184,7 +1172,6 @@ namespace UIKit
 		public UIImage ImageForState (UIControlState state) => images.TryGetValue (state, out var image) ? image : images.GetValueOrDefault (UIControlState.Normal);
 	}
 
-	public delegate bool UITextFieldCondition (UITextField textField);
 
 	public class UITextField : UIControl
 	{
@@ -1194,9 +1181,6 @@ namespace UIKit
 		public UITextFieldViewMode LeftViewMode { get; set; }
 		public UIView InputAccessoryView { get; set; }
 		public NSString TextContentType { get; set; }
-
-		/// <summary>Asked when the user taps the keyboard's return key.</summary>
-		public UITextFieldCondition ShouldReturn { get; set; }
 	}
 
 	public enum UITextFieldViewMode : long
@@ -1220,12 +1204,7 @@ namespace UIKit
 
 	public class UISegmentedControl : UIControl
 	{
-		internal readonly List<string> Titles = new List<string> ();
-
 		public nint SelectedSegment { get; set; } = -1;
-		public nint NumberOfSegments => Titles.Count;
-
-		public string TitleAt (nint segment) => Titles [(int)segment];
 	}
 
 	#endregion
@@ -1402,11 +1381,6 @@ namespace UIKit
 	public class NSLayoutManager : NSObject
 	{
 		public bool AllowsNonContiguousLayout { get; set; }
-	}
-
-	public class NSTextContainer : NSObject
-	{
-		public CGSize Size { get; set; }
 	}
 
 	#endregion
