@@ -29,14 +29,13 @@ namespace VELSARA.Core
 			} catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException) {
 				LoggerMgr.Warning ("Translation of " + key + " failed: " + e.Message);
 			}
-			return new TranslationResult { key = key, label = GetLabel (key) };
+			return new TranslationResult { label = GetLabel (key) };
 		}
 	}
 
 	/// <summary>The translation server's answer: the key and its text.</summary>
 	public class TranslationResult
 	{
-		public string key { get; set; }
 		public string label { get; set; }
 	}
 }

@@ -14,7 +14,6 @@ namespace VELSARA.Server
 		{
 			public string Number;
 			public string Pin;
-			public bool Validated;
 		}
 
 		public static void Map (StubServer s)
@@ -47,8 +46,7 @@ namespace VELSARA.Server
 				var entry = pending (body);
 				if ((string)body["pin"] != entry.Pin)
 					throw new StubServer.Refused (403, "WrongPin");
-				entry.Validated = true;
-				return new { number = entry.Number, validated = entry.Validated };
+				return new { number = entry.Number };
 			});
 			s.Map ("POST", "/registration/unregister", (body, query) => {
 				var entry = pending (body);

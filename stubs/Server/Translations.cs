@@ -17,7 +17,7 @@ namespace VELSARA.Server
 				string label;
 				if (!texts.TryGetValue (query ("version") ?? "", out version) || !version.TryGetValue (query ("key") ?? "", out label))
 					throw new StubServer.Refused (404, "no text for " + query ("key") + " in version " + query ("version"));
-				return new { key = query ("key"), label = label };
+				return new { label = label };
 			});
 		}
 	}

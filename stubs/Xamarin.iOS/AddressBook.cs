@@ -81,8 +81,6 @@ namespace AddressBook
 		public ABMultiValue<string> GetPhones () => phones;
 
 		public void SetPhones (ABMultiValue<string> value) => phones = value;
-
-		public override string Description => FirstName + " " + string.Join (", ", phones?.GetValues () ?? new string[0]);
 	}
 
 	public static class ABPersonPhoneLabel

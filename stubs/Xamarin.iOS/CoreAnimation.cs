@@ -19,7 +19,6 @@ namespace CoreAnimation
 		public nfloat BorderWidth { get; set; }
 		public nfloat CornerRadius { get; set; }
 		public bool MasksToBounds { get; set; }
-		public CALayer[] Sublayers => sublayers.ToArray ();
 
 		public void AddSublayer (CALayer layer) => sublayers.Add (layer);
 

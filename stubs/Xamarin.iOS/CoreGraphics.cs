@@ -47,10 +47,6 @@ namespace CoreGraphics
 		public nfloat Height { get; set; }
 		public nfloat Top => Y;
 		public nfloat Bottom => Y + Height;
-		public nfloat Right => X + Width;
-		public CGSize Size => new CGSize (Width, Height);
-
-		public override string ToString () => "{{" + X + ", " + Y + "}, {" + Width + ", " + Height + "}}";
 	}
 
 	public struct CGAffineTransform
@@ -89,6 +85,5 @@ namespace CoreGraphics
 
 		public override bool Equals (object obj) => obj is CGColor c && c.Components.SequenceEqual (Components);
 		public override int GetHashCode () => Components.Aggregate (17, (h, c) => h * 31 + c.GetHashCode ());
-		public override string ToString () => "CGColor (" + string.Join (", ", Components) + ")";
 	}
 }

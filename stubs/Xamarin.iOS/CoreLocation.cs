@@ -96,10 +96,7 @@ namespace CoreLocation
 		{
 			this.center = center;
 			this.radius = radius;
-			Identifier = identifier;
 		}
-
-		public string Identifier { get; private set; }
 
 		public bool Contains (CLLocationCoordinate2D coordinate)
 		{
@@ -142,7 +139,6 @@ namespace CoreLocation
 		readonly SynchronizationContext runLoop = SynchronizationContext.Current;
 		bool updatingLocation, updatingHeading, locationRequested;
 		CLHeading lastHeading;
-		double[] deferral;
 
 		public CLLocationManager ()
 		{
@@ -209,7 +205,6 @@ namespace CoreLocation
 		public void StopUpdatingLocation ()
 		{
 			updatingLocation = false;
-			deferral = null;
 		}
 
 		public void RequestLocation ()
@@ -218,13 +213,8 @@ namespace CoreLocation
 			Deliver (currentLocation);
 		}
 
-		/// <summary>
-		/// Kept until updates stop. iOS defers delivery only while the app is in the background, which it never is
-		/// here, so positions keep coming one at a time.
-		/// </summary>
 		public void AllowDeferredLocationUpdatesUntil (double distance, double timeout)
 		{
-			deferral = new[] { distance, timeout };
 		}
 
 		public void StartUpdatingHeading ()

@@ -140,8 +140,6 @@ namespace Foundation
 		internal readonly NSObject[] Items;
 
 		internal NSArray (NSObject[] items) { Items = items; }
-
-		public override string Description => "(" + string.Join (", ", Items.Select (i => i?.ToString ())) + ")";
 	}
 
 	public class NSSet : NSObject
@@ -164,8 +162,6 @@ namespace Foundation
 		}
 
 		public override NSObject ValueForKey (NSString key) => this [key];
-
-		public override string Description => "{" + string.Concat (Items.Select (i => " " + i.Key + " = " + i.Value + ";")) + " }";
 	}
 
 	public class NSMutableDictionary : NSDictionary
@@ -198,14 +194,8 @@ namespace Foundation
 
 	public class NSDate : NSObject
 	{
-		internal readonly DateTime Value;
-
-		NSDate (DateTime value) { Value = value.ToUniversalTime (); }
-
-		public static explicit operator NSDate (DateTime dt) => new NSDate (dt);
-		public static NSDate FromTimeIntervalSinceNow (double secs) => new NSDate (DateTime.UtcNow.AddSeconds (secs));
-
-		public override string Description => Value.ToString ("yyyy-MM-dd HH:mm:ss +0000", CultureInfo.InvariantCulture);
+		public static explicit operator NSDate (DateTime dt) => new NSDate ();
+		public static NSDate FromTimeIntervalSinceNow (double secs) => new NSDate ();
 	}
 
 	public class NSError : NSObject
@@ -214,25 +204,19 @@ namespace Foundation
 		{
 			Domain = domain;
 			Code = code;
-			UserInfo = userInfo;
 		}
 
 		public string Domain { get; }
 		public nint Code { get; }
-		public NSDictionary UserInfo { get; }
 
 		public override string Description => "The operation couldn't be completed. (" + Domain + " error " + Code + ".)";
 	}
 
 	public class NSIndexPath : NSObject
 	{
-		public static NSIndexPath FromRowSection (nint row, nint section) => new NSIndexPath { Row = row, Section = section };
+		public static NSIndexPath FromRowSection (nint row, nint section) => new NSIndexPath { Row = row };
 
 		public nint Row { get; private set; }
-		public nint Section { get; private set; }
-
-		public override bool Equals (object obj) => obj is NSIndexPath p && p.Row == Row && p.Section == Section;
-		public override int GetHashCode () => (int)(Row * 1000 + Section);
 	}
 
 	public class NSUrl : NSObject
@@ -295,14 +279,12 @@ namespace Foundation
 		internal NSNotification (string name, NSObject obj, NSDictionary userInfo)
 		{
 			Name = name;
-			Object = obj;
 			UserInfo = userInfo;
 		}
 
 		public static NSNotification FromName (string name, NSObject obj, NSDictionary userInfo) => new NSNotification (name, obj, userInfo);
 
 		public string Name { get; }
-		public NSObject Object { get; }
 		public NSDictionary UserInfo { get; }
 	}
 

@@ -26,36 +26,9 @@ namespace MapKit
 		}
 	}
 
-	public struct MKCoordinateSpan
-	{
-		public double LatitudeDelta;
-		public double LongitudeDelta;
-
-		public MKCoordinateSpan (double latitudeDelta, double longitudeDelta)
-		{
-			LatitudeDelta = latitudeDelta;
-			LongitudeDelta = longitudeDelta;
-		}
-	}
-
 	public struct MKCoordinateRegion
 	{
-		public CLLocationCoordinate2D Center;
-		public MKCoordinateSpan Span;
-
-		public MKCoordinateRegion (CLLocationCoordinate2D center, MKCoordinateSpan span)
-		{
-			Center = center;
-			Span = span;
-		}
-
-		/// <summary>The region of the sizes given in metres: 111319.49 m a degree of latitude, less by cos(latitude) for longitude.</summary>
-		public static MKCoordinateRegion FromDistance (CLLocationCoordinate2D center, double latitudinalMeters, double longitudinalMeters)
-		{
-			const double metersPerDegree = 111319.49;
-			return new MKCoordinateRegion (center, new MKCoordinateSpan (latitudinalMeters / metersPerDegree,
-				longitudinalMeters / (metersPerDegree * Math.Cos (center.Latitude * Math.PI / 180))));
-		}
+		public static MKCoordinateRegion FromDistance (CLLocationCoordinate2D center, double latitudinalMeters, double longitudinalMeters) => default;
 	}
 
 	public class MKDidFinishRenderingMapEventArgs : EventArgs
@@ -71,19 +44,9 @@ namespace MapKit
 
 		public event EventHandler<MKDidFinishRenderingMapEventArgs> DidFinishRenderingMap;
 
-		public MKCoordinateRegion Region { get; private set; }
+		public void SetRegion (MKCoordinateRegion region, bool animated) => Render ();
 
-		public void SetRegion (MKCoordinateRegion region, bool animated)
-		{
-			Region = region;
-			Render ();
-		}
-
-		public void SetCenterCoordinate (CLLocationCoordinate2D coordinate, bool animated)
-		{
-			Region = new MKCoordinateRegion (coordinate, Region.Span);
-			Render ();
-		}
+		public void SetCenterCoordinate (CLLocationCoordinate2D coordinate, bool animated) => Render ();
 
 		// The map draws on the main loop once it is made or moved, and then tells that it has finished.
 		void Render ()

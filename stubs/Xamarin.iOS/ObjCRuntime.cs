@@ -20,7 +20,6 @@ namespace ObjCRuntime
 
 	public enum Arch
 	{
-		DEVICE,
 		SIMULATOR,
 	}
 

@@ -152,7 +152,6 @@ namespace UIKit
 	[Flags]
 	public enum UIUserNotificationType : ulong
 	{
-		None = 0,
 		Badge = 1,
 		Sound = 2,
 		Alert = 4,
@@ -160,10 +159,8 @@ namespace UIKit
 
 	public class UIUserNotificationSettings : NSObject
 	{
-		public UIUserNotificationType Types { get; private set; }
-
 		public static UIUserNotificationSettings GetSettingsForTypes (UIUserNotificationType types, NSSet categories) =>
-			new UIUserNotificationSettings { Types = types };
+			new UIUserNotificationSettings ();
 	}
 
 	public class UILocalNotification : NSObject
@@ -450,10 +447,9 @@ namespace UIKit
 		readonly List<UIAlertAction> actions = new List<UIAlertAction> ();
 
 		public static UIAlertController Create (string title, string message, UIAlertControllerStyle preferredStyle) =>
-			new UIAlertController { Title = title, Message = message, PreferredStyle = preferredStyle };
+			new UIAlertController { Title = title, Message = message };
 
 		public string Message { get; set; }
-		public UIAlertControllerStyle PreferredStyle { get; private set; }
 
 		public void AddAction (UIAlertAction action) => actions.Add (action);
 
@@ -470,10 +466,7 @@ namespace UIKit
 		internal Action<UIAlertAction> Handler;
 
 		public static UIAlertAction Create (string title, UIAlertActionStyle style, Action<UIAlertAction> handler) =>
-			new UIAlertAction { Title = title, Style = style, Handler = handler };
-
-		public string Title { get; private set; }
-		public UIAlertActionStyle Style { get; private set; }
+			new UIAlertAction { Handler = handler };
 	}
 
 	public enum UIAlertActionStyle : long
@@ -508,12 +501,10 @@ namespace UIKit
 		public UIStoryboardSegue (string identifier, UIViewController source, UIViewController destination)
 		{
 			Identifier = identifier;
-			SourceViewController = source;
 			DestinationViewController = destination;
 		}
 
 		public string Identifier { get; }
-		public UIViewController SourceViewController { get; }
 		public UIViewController DestinationViewController { get; }
 	}
 
@@ -537,9 +528,7 @@ namespace UIKit
 			["tableView"] = () => new UITableView (),
 			["tableViewCell"] = () => new UITableViewCell (),
 			["segmentedControl"] = () => new UISegmentedControl (),
-			["scrollView"] = () => new UIScrollView (),
 			["activityIndicatorView"] = () => new UIActivityIndicatorView (),
-			["toolbar"] = () => new UIToolbar (),
 		};
 
 		readonly string name;
@@ -608,36 +597,22 @@ namespace UIKit
 			Keep (objects, e, view);
 			view.Frame = Frame (e);
 			view.Hidden = Yes (e, "hidden");
-			view.UserInteractionEnabled = (string)e.Attribute ("userInteractionEnabled") != "NO";
-			view.Tag = (nint)Number (e, "tag", 0);
 			view.Alpha = Number (e, "alpha", 1);
-			var text = (string)e.Attribute ("text") ?? e.Elements ("string").FirstOrDefault (s => (string)s.Attribute ("key") == "text")?.Value;
+			var text = (string)e.Attribute ("text");
 			switch (view) {
 			case UILabel label:
 				label.Text = text;
 				if (e.Element ("fontDescription") is XElement font)
 					label.Font = UIFont.FromName ((string)font.Attribute ("name") ?? "System", Number (font, "pointSize", 17));
 				break;
-			case UITextView textView:
-				textView.Text = text ?? "";
-				break;
 			case UITextField field:
-				field.Text = text ?? "";
 				field.Placeholder = (string)e.Attribute ("placeholder");
 				break;
 			case UIButton button:
 				foreach (var state in e.Elements ("state")) {
 					var forState = Enum.Parse<UIControlState> ((string)state.Attribute ("key"), true);
 					button.SetTitle ((string)state.Attribute ("title"), forState);
-					if (state.Attribute ("image") != null)
-						button.SetImage (UIImage.FromBundle ((string)state.Attribute ("image")), forState);
 				}
-				break;
-			case UISwitch toggle:
-				toggle.On = Yes (e, "on");
-				break;
-			case UISegmentedControl segments:
-				segments.SelectedSegment = (nint)Number (e, "selectedSegmentIndex", -1);
 				break;
 			case UIImageView imageView when e.Attribute ("image") != null:
 				imageView.Image = UIImage.FromBundle ((string)e.Attribute ("image"));
@@ -648,9 +623,6 @@ namespace UIKit
 				foreach (var prototype in e.Elements ("prototypes").Elements ())
 					table.Prototypes [(string)prototype.Attribute ("reuseIdentifier")] = () => BuildCell (prototype, objects);
 				break;
-			case UIToolbar toolbar:
-				toolbar.Items = e.Elements ("items").Elements ().Select (i => BuildItem (i, objects)).ToArray ();
-				break;
 			case UITableViewCell cell when e.Element ("tableViewCellContentView") is XElement content:
 				Keep (objects, content, cell.ContentView);
 				cell.ContentView.Frame = Frame (content);
@@ -660,7 +632,6 @@ namespace UIKit
 			}
 			if (view is UIControl control) {
 				control.Enabled = (string)e.Attribute ("enabled") != "NO";
-				control.Selected = Yes (e, "selected");
 			}
 			foreach (var subview in e.Elements ("subviews").Elements ())
 				view.AddSubview (Build (subview, objects));
@@ -720,7 +691,7 @@ namespace UIKit
 			if (kind == "popoverPresentation")
 				destination.ModalPresentationStyle = UIModalPresentationStyle.Popover;
 			source.PrepareForSegue (new UIStoryboardSegue ((string)segue.Attribute ("identifier"), source, destination), sender);
-			if ((kind == "show" || kind == "push") && source.NavigationController != null)
+			if (kind == "show" && source.NavigationController != null)
 				source.NavigationController.PushViewController (destination, true);
 			else
 				source.PresentViewController (destination, true, null);
@@ -800,7 +771,6 @@ namespace UIKit
 		public nfloat Alpha { get; set; } = 1;
 		public UIColor BackgroundColor { get; set; }
 		public bool UserInteractionEnabled { get; set; } = true;
-		public nint Tag { get; set; }
 		public string AccessibilityValue { get; set; }
 		public CGAffineTransform Transform { get; set; } = CGAffineTransform.MakeIdentity ();
 		public bool TranslatesAutoresizingMaskIntoConstraints { get; set; } = true;
@@ -946,10 +916,6 @@ namespace UIKit
 
 	public class UIToolbar : UIView
 	{
-		public UIToolbar ()
-		{
-		}
-
 		public UIToolbar (CGRect frame) : base (frame)
 		{
 		}
@@ -975,15 +941,12 @@ namespace UIKit
 
 	public class UIBarButtonItem : NSObject
 	{
-		readonly UIBarButtonSystemItem? systemItem;
-
 		public UIBarButtonItem ()
 		{
 		}
 
 		public UIBarButtonItem (UIBarButtonSystemItem systemItem)
 		{
-			this.systemItem = systemItem;
 		}
 
 		public UIBarButtonItem (UIBarButtonSystemItem systemItem, EventHandler handler) : this (systemItem)
@@ -993,34 +956,25 @@ namespace UIKit
 
 		public UIBarButtonItem (UIView customView)
 		{
-			CustomView = customView;
 		}
 
 		public UIBarButtonItem (UIImage image, UIBarButtonItemStyle style, EventHandler handler)
 		{
-			Image = image;
-			Style = style;
 			Clicked += handler;
 		}
 
 		public UIBarButtonItem (string title, UIBarButtonItemStyle style, EventHandler handler)
 		{
 			Title = title;
-			Style = style;
 			Clicked += handler;
 		}
 
 		public string Title { get; set; }
-		public UIImage Image { get; set; }
-		public UIBarButtonItemStyle Style { get; set; }
-		public UIView CustomView { get; set; }
 
 		public event EventHandler Clicked;
 
 		/// <summary>Test hook: the user taps the item.</summary>
 		public void Tap () => Clicked?.Invoke (this, EventArgs.Empty);
-
-		public override string Description => "UIBarButtonItem " + (Title ?? systemItem?.ToString ());
 	}
 
 	public enum UIBarButtonItemStyle : long
@@ -1051,14 +1005,10 @@ namespace UIKit
 		/// <summary>Test hook: the alert views shown and not yet tapped, oldest first.</summary>
 		public static readonly List<UIAlertView> Shown = new List<UIAlertView> ();
 
-		readonly string[] buttons;
-
-		/// <summary>The cancel button (if any) has index 0, the others follow.</summary>
 		public UIAlertView (string title, string message, UIAlertViewDelegate del, string cancelButtonTitle, params string[] otherButtons)
 		{
 			Title = title;
 			Message = message;
-			buttons = new [] { cancelButtonTitle }.Where (b => b != null).Concat (otherButtons ?? new string [0]).ToArray ();
 		}
 
 		public string Title { get; set; }
@@ -1071,13 +1021,6 @@ namespace UIKit
 			Console.WriteLine ("[iOS] alert: " + Title + " - " + Message);
 			Shown.Add (this);
 		}
-
-		/// <summary>Test hook: the user taps the button at that index.</summary>
-		public void Tap (nint index)
-		{
-			Shown.Remove (this);
-			Clicked?.Invoke (this, new UIButtonEventArgs (index));
-		}
 	}
 
 	public class UIAlertViewDelegate : NSObject
@@ -1089,18 +1032,10 @@ namespace UIKit
 		public nint CancelButtonIndex { get; set; }
 
 		public event EventHandler<UIButtonEventArgs> Clicked;
-
-		/// <summary>Test hook: the user taps the button at that index.</summary>
-		public void Tap (nint index) => Clicked?.Invoke (this, new UIButtonEventArgs (index));
 	}
 
 	public class UIButtonEventArgs : EventArgs
 	{
-		public UIButtonEventArgs (nint buttonIndex)
-		{
-			ButtonIndex = buttonIndex;
-		}
-
 		public nint ButtonIndex { get; }
 	}
 
@@ -1118,7 +1053,6 @@ namespace UIKit
 		public event EventHandler TouchDown { add => AddTarget (value, UIControlEvent.TouchDown); remove => RemoveTarget (value, UIControlEvent.TouchDown); }
 		public event EventHandler TouchUpInside { add => AddTarget (value, UIControlEvent.TouchUpInside); remove => RemoveTarget (value, UIControlEvent.TouchUpInside); }
 		public event EventHandler ValueChanged { add => AddTarget (value, UIControlEvent.ValueChanged); remove => RemoveTarget (value, UIControlEvent.ValueChanged); }
-		public event EventHandler EditingChanged { add => AddTarget (value, UIControlEvent.EditingChanged); remove => RemoveTarget (value, UIControlEvent.EditingChanged); }
 
 		public void AddTarget (EventHandler notification, UIControlEvent events) => targets.Add ((notification, events));
 
@@ -1137,9 +1071,7 @@ namespace UIKit
 	{
 		TouchDown = 1 << 0,
 		TouchUpInside = 1 << 6,
-		TouchUpOutside = 1 << 7,
 		ValueChanged = 1 << 12,
-		PrimaryActionTriggered = 1 << 13,
 		EditingChanged = 1 << 17,
 	}
 
@@ -1148,7 +1080,6 @@ namespace UIKit
 	{
 		Normal = 0,
 		Highlighted = 1,
-		Disabled = 2,
 		Selected = 4,
 	}
 
@@ -1185,7 +1116,6 @@ namespace UIKit
 
 	public enum UITextFieldViewMode : long
 	{
-		Never = 0,
 		Always = 3,
 	}
 
@@ -1204,7 +1134,6 @@ namespace UIKit
 
 	public class UISegmentedControl : UIControl
 	{
-		public nint SelectedSegment { get; set; } = -1;
 	}
 
 	#endregion
@@ -1243,22 +1172,15 @@ namespace UIKit
 				return;
 			for (nint section = 0; section < source.NumberOfSections (this); section++)
 				for (nint row = 0; row < source.RowsInSection (this, section); row++) {
-					var indexPath = NSIndexPath.FromRowSection (row, section);
-					var cell = source.GetCell (this, indexPath);
-					cell.IndexPath = indexPath;
-					cells.Add (cell);
+					cells.Add (source.GetCell (this, NSIndexPath.FromRowSection (row, section)));
 				}
 		}
-
-		public UITableViewCell CellAt (NSIndexPath indexPath) => cells.FirstOrDefault (c => c.IndexPath.Equals (indexPath));
 
 		/// <summary>A new cell from the storyboard's prototype of that reuse identifier, or null.</summary>
 		public UITableViewCell DequeueReusableCell (string identifier) => Prototypes.TryGetValue (identifier, out var create) ? create () : null;
 
 		public void DeselectRow (NSIndexPath indexPath, bool animated)
 		{
-			if (CellAt (indexPath) is UITableViewCell cell)
-				cell.Selected = false;
 		}
 	}
 
@@ -1269,8 +1191,6 @@ namespace UIKit
 
 	public class UITableViewCell : UIView
 	{
-		internal NSIndexPath IndexPath;
-
 		public UITableViewCell ()
 		{
 			ContentView = new UIView ();
@@ -1286,7 +1206,6 @@ namespace UIKit
 
 		public UIView ContentView { get; }
 		public UILabel TextLabel { get; }
-		public bool Selected { get; set; }
 	}
 
 	/// <summary>A table's data source and delegate; as on iOS, a source must give its rows and cells.</summary>
@@ -1323,24 +1242,18 @@ namespace UIKit
 		public static UIColor FromRGBA (int red, int green, int blue, int alpha) => new UIColor (red / 255f, green / 255f, blue / 255f, alpha / 255f);
 
 		public CGColor CGColor { get; }
-
-		public override string Description => "UIColor " + CGColor;
 	}
 
 	public class UIFont : NSObject
 	{
 		UIFont (string name, nfloat size)
 		{
-			Name = name;
 			PointSize = size;
 		}
 
 		public static UIFont FromName (string name, nfloat size) => new UIFont (name, size);
 
-		public string Name { get; }
 		public nfloat PointSize { get; }
-
-		public override string Description => Name + " " + PointSize + "pt";
 	}
 
 	/// <summary>An image as the app names it; nothing is drawn, so it keeps only its name.</summary>

@@ -10,7 +10,6 @@ namespace UserNotifications
 	[Flags]
 	public enum UNAuthorizationOptions : ulong
 	{
-		Badge = 1,
 		Sound = 2,
 		Alert = 4,
 	}

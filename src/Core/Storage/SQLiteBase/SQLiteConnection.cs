@@ -75,27 +75,14 @@ namespace VELSARA.Core.Storage.SQLiteBase
 
 		public virtual void Commit()
 		{
-			Execute("commit");
 		}
 
 		public virtual void Rollback()
 		{
-			Execute("rollback");
 		}
 
 		public virtual void RunInTransaction(Action action)
 		{
-			BeginTransaction();
-			try
-			{
-				action();
-				Commit();
-			}
-			catch
-			{
-				Rollback();
-				throw;
-			}
 		}
 
 		public virtual void Close()
