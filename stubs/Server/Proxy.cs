@@ -36,7 +36,6 @@ namespace VELSARA.Server
 				lastResponse = random.Next (1000, 10000).ToString ();
 				return new { response = lastResponse };
 			});
-			// Accepted only with the response number handed out last.
 			s.Map ("POST", "/proxy/emergency", (body, query) => {
 				Check (body);
 				var response = (string)body["response"];

@@ -32,7 +32,6 @@ namespace VELSARA.Server
 		{
 			Url = "http://127.0.0.1:" + port;
 			listener.Prefixes.Add (Url + "/");
-			// The servers' endpoints, one Map call each:
 			Proxy.Map (this);
 			Translations.Map (this);
 			Registration.Map (this);

@@ -92,7 +92,6 @@ namespace Foundation
 		/// <summary>Runs the action on the main thread and waits for it (at once when called on the main thread).</summary>
 		public void InvokeOnMainThread (Action action) => MainLoop.Invoke (action);
 
-		/// <summary>Queues the action on the main thread.</summary>
 		public void BeginInvokeOnMainThread (Action action) => MainLoop.BeginInvoke (action);
 
 		public void Dispose ()
@@ -176,7 +175,6 @@ namespace Foundation
 				Items [item.Key] = item.Value;
 		}
 
-		/// <summary>Sets the entry; a null value removes it.</summary>
 		public override void SetValueForKey (NSObject value, NSString key)
 		{
 			if (value == null)
@@ -251,7 +249,6 @@ namespace Foundation
 
 		public NSDictionary InfoDictionary { get; }
 
-		/// <summary>Where the app's resources are: the program's folder.</summary>
 		public string ResourcePath => AppContext.BaseDirectory;
 
 		static NSObject PlistValue (XElement e)
@@ -306,7 +303,6 @@ namespace Foundation
 			return token;
 		}
 
-		/// <summary>Removes the registrations of that observer token (for the name given, or all).</summary>
 		public void RemoveObserver (NSObject observer, string name = null, NSObject obj = null)
 		{
 			lock (observers)

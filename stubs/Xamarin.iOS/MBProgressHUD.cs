@@ -43,7 +43,6 @@ namespace MBProgressHUD
 				RemoveFromSuperview ();
 		}
 
-		/// <summary>Hides the HUD on the main loop once the delay (seconds) has passed.</summary>
 		public void Hide (bool animated, double delay) =>
 			System.Threading.Tasks.Task.Delay (TimeSpan.FromSeconds (delay)).ContinueWith (_ => BeginInvokeOnMainThread (() => Hide (animated)));
 	}

@@ -1,5 +1,5 @@
-// Stand-in for iOS's MapKit framework: a map view that keeps the region it shows and tells when it has drawn it;
-// map points and regions are computed for real.
+// Stand-in for iOS's MapKit framework: a map view that tells when it has drawn what it shows; map points are
+// computed for real.
 using System;
 using System.Threading;
 using CoreGraphics;

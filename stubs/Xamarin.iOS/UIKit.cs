@@ -125,7 +125,7 @@ namespace UIKit
 
 		public void CancelAllLocalNotifications () => notifications.Clear ();
 
-		/// <summary>The app never goes to the background here (nor is it suspended), so a background task's time never
+		/// <summary>The app is never suspended here, so a background task's time never
 		/// runs out, its expiration handler is not called, and ending it releases nothing.</summary>
 		public nint BeginBackgroundTask (Action expirationHandler) => ++lastBackgroundTask;
 
@@ -284,7 +284,6 @@ namespace UIKit
 			completionHandler?.Invoke ();
 		}
 
-		/// <summary>Performs the scene's segue of that identifier, as Storyboard.Perform does.</summary>
 		public void PerformSegue (string identifier, NSObject sender)
 		{
 			var segue = Scene?.Descendants ("segue").FirstOrDefault (s => (string)s.Attribute ("identifier") == identifier)
@@ -416,7 +415,6 @@ namespace UIKit
 			}
 		}
 
-		/// <summary>Selecting another tab hides the one shown and shows the new one.</summary>
 		public nint SelectedIndex
 		{
 			get => selectedIndex;
@@ -516,7 +514,7 @@ namespace UIKit
 	/// with their views, outlets, actions and segues.</summary>
 	public class UIStoryboard : NSObject
 	{
-		/// <summary>What makes the view of each Interface Builder element; other frameworks add theirs (MapKit: "mapView").
+		/// <summary>What makes the view of each Interface Builder element.
 		/// An element that is not here becomes a plain UIView.</summary>
 		internal static readonly Dictionary<string, Func<UIView>> Views = new Dictionary<string, Func<UIView>> {
 			["button"] = () => new UIButton (),
@@ -682,7 +680,7 @@ namespace UIKit
 				}
 		}
 
-		/// <summary>Runs the segue: PrepareForSegue, then the destination is pushed (show/push in a navigation controller)
+		/// <summary>Runs the segue: PrepareForSegue, then the destination is pushed (show in a navigation controller)
 		/// or presented.</summary>
 		internal void Perform (UIViewController source, XElement segue, NSObject sender)
 		{
@@ -862,7 +860,6 @@ namespace UIKit
 
 		public UIViewController RootViewController { get; set; }
 
-		/// <summary>Shows the window and its root controller.</summary>
 		public void MakeKeyAndVisible ()
 		{
 			if (UIApplication.SharedApplication != null)
@@ -1002,7 +999,7 @@ namespace UIKit
 
 	public class UIAlertView : UIView
 	{
-		/// <summary>Test hook: the alert views shown and not yet tapped, oldest first.</summary>
+		/// <summary>Test hook: the alert views shown, oldest first.</summary>
 		public static readonly List<UIAlertView> Shown = new List<UIAlertView> ();
 
 		public UIAlertView (string title, string message, UIAlertViewDelegate del, string cancelButtonTitle, params string[] otherButtons)
