@@ -45,9 +45,6 @@ namespace VELSARA
         public static AppDelegate current { get; private set; }
         public CxHttpClient client { get; private set; }
 
-        /// <summary>
-        /// The main screen: the root of the window's first tab.
-        /// </summary>
         public MainViewController MainController
         {
             get { return ((UINavigationController)((UITabBarController)Window.RootViewController).ViewControllers[0]).ViewControllers[0] as MainViewController; }
@@ -327,7 +324,6 @@ namespace VELSARA
         {
             lastLocation = currentLocation;
             currentLocation = e.Locations[e.Locations.Length - 1];
-            // The metres walked add up the distances between successive fixes.
             if (lastLocation != null)
                 UIStatics.totalMeters += currentLocation.DistanceFrom(lastLocation);
             UIStatics.currentCLLocation = currentLocation;

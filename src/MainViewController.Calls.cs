@@ -7,7 +7,7 @@ using VELSARA.Core;
 namespace VELSARA
 {
 	/// <summary>
-	/// The main screen's missing part, its call buttons: the version and call mode, the first request to the position
+	/// The main screen's call buttons: the version and call mode, the first request to the position
 	/// proxy, the glow timers, the welcome message and the call itself.
 	/// </summary>
 	public partial class MainViewController
@@ -68,7 +68,6 @@ namespace VELSARA
 			}
 		}
 
-		/// <summary>Takes the call mode that the proxy decided.</summary>
 		void SetQuadaToCallsTORDAVANStatus()
 		{
 			this.quadaToCallsStatus = AppDelegate.NetComm.QuadaToCallsStatus;
@@ -117,7 +116,6 @@ namespace VELSARA
 			);
 		}
 
-		/// <summary>Animates the title colour of the button.</summary>
 		void AnimationGoToColor(UIColor color, UIView target)
 		{
 			UIView.Animate(0.4, () =>

@@ -8,7 +8,7 @@ using VELSARA.Core;
 namespace VELSARA
 {
 	/// <summary>
-	/// The main screen's missing part, its position: the GPS, the address of the position, and the map.
+	/// The main screen's position: the GPS, the address of the position, and the map.
 	/// </summary>
 	public partial class MainViewController
 	{
@@ -122,7 +122,6 @@ namespace VELSARA
 			return mapPoints * METERS_PER_MAP_POINT_AT_EQUATOR * Math.Cos(start.Latitude * Math.PI / 180);
 		}
 
-		/// <summary>A new lookup of the address counts its attempts from the start.</summary>
 		void ResetAddressSearchQuery()
 		{
 			this.getAddressAttempts = 0;

@@ -4,7 +4,6 @@ using Foundation;
 
 namespace VELSARA.Core
 {
-	/// <summary>The app's connection to the phone's address book.</summary>
 	public class AddressBookController
 	{
 		static readonly AddressBookController instance = new AddressBookController();

@@ -26,9 +26,6 @@ namespace VELSARA.Core
 
 	public static class UnixTimeStampUtility
 	{
-		/// <summary>
-		/// Whole seconds since 1970-01-01 UTC.
-		/// </summary>
 		public static double ConvertToTimestamp(DateTime value)
 		{
 			return Math.Floor((value.ToUniversalTime() - DateTime.UnixEpoch).TotalSeconds);

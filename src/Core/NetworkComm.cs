@@ -23,7 +23,7 @@ namespace VELSARA.Core
 
 		/// <summary>Seconds (of DateTime ticks) until which the last response number serves; 0.0 asks a fresh one.</summary>
 		public static double TORDAVANProxyRequestTimeLimit { get; set; }
-		/// <summary>The language the tracking and status requests carry.</summary>
+		/// <summary>The language the tracking requests carry.</summary>
 		public static string LanguagePreference { get; set; }
 
 		CxHttpClient client;
@@ -80,7 +80,6 @@ namespace VELSARA.Core
 			NSUserDefaults.StandardUserDefaults.SetString(number, "TORDAVANProxyAlarmCentralEmergencyNumber");
 		}
 
-		/// <summary>Makes the client for the server in the settings and starts the tracking timer.</summary>
 		public void InitializeWebClient()
 		{
 			this.client = new CxHttpClient();

@@ -30,7 +30,6 @@ namespace VELSARA.Core
 
 		public const int UNKNOWN_LOCATION_TEXT_ID = 1;
 
-		/// <summary>The texts that are chosen by ID.</summary>
 		public static readonly Dictionary<int, string> TEXTS_BY_ID = new Dictionary<int, string>
 		{
 			{ UNKNOWN_LOCATION_TEXT_ID, "Unknown location" },
@@ -88,7 +87,7 @@ namespace VELSARA.Core
 			set { Defaults.SetString(value, "CustomEmergencyNumber"); }
 		}
 
-		/// <summary>The custom emergency number under the name the NRDB screen asks for.</summary>
+		/// <summary>The custom emergency number under the name the main screen asks for.</summary>
 		public string CustomSecurityNumber
 		{
 			get { return this.CustomEmergencyNumber; }

@@ -33,7 +33,7 @@ namespace VELSARA.Core
 		}
 	}
 
-	/// <summary>The translation server's answer: the key and its text.</summary>
+	/// <summary>The translation server's answer: the key's text.</summary>
 	public class TranslationResult
 	{
 		public string label { get; set; }

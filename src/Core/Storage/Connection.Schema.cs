@@ -27,9 +27,6 @@ namespace VELSARA.Core.Storage
 				CreateTable(map.TableName, map.Columns.Select(c => new ColumnInfo(c.Name)));
 		}
 
-		/// <summary>
-		/// Inserts the object as a row of its type's table.
-		/// </summary>
 		public int Insert(object obj)
 		{
 			var map = new TableMapping(obj.GetType());
@@ -38,9 +35,6 @@ namespace VELSARA.Core.Storage
 				map.Columns.Select(c => c.GetValue(obj)).ToArray());
 		}
 
-		/// <summary>
-		/// All rows of the model type's table.
-		/// </summary>
 		public List<T> Table<T>() where T : new()
 		{
 			return Query<T>("select * from " + Quote(new TableMapping(typeof(T)).TableName));
@@ -81,9 +75,6 @@ namespace VELSARA.Core.Storage
 			Execute(String.Format("alter table {0} rename to {1}", Quote(from), Quote(to)));
 		}
 
-		/// <summary>
-		/// Runs the statement; "close" closes the connection.
-		/// </summary>
 		void Executing(string command)
 		{
 			if (command == "close")

@@ -90,9 +90,6 @@ namespace VELSARA.Core.Storage.SQLiteBase
 			connection.Close();
 		}
 
-		/// <summary>
-		/// A column of a table, by its name.
-		/// </summary>
 		public class ColumnInfo
 		{
 			public ColumnInfo(string name)
