@@ -19,7 +19,6 @@ namespace VELSARA
 			var from = UIStatics.currentCLLocation;
 			var to = LocationStoredStatus.storedCLLocation;
 			googleDirection.gotDirections = 0;
-			// Without a position or a stored location there is no route.
 			if ((from == null) || (to == null))
 				return;
 			googleDirection.checkpoint = (from.DistanceFrom (to) < UIStatics.myAppDelegate.whenToShowCheckAsDirectionLessThanMeters) ? 1 : 0;

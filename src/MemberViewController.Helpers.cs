@@ -12,7 +12,6 @@ namespace VELSARA
 			txtEmailOrMobile.Text = NSUserDefaults.StandardUserDefaults.StringForKey ("MemberEmailOrMobile") ?? "";
 		}
 
-		/// <summary>Ends the editing of the field: the keyboard goes.</summary>
 		void DoClosePickers ()
 		{
 			View.EndEditing (true);
@@ -27,7 +26,6 @@ namespace VELSARA
 			NSUserDefaults.StandardUserDefaults.SetString (txtEmailOrMobile.Text, "MemberEmailOrMobile");
 		}
 
-		/// <summary>Shows a progress HUD with the text over the view until it is hidden.</summary>
 		ProgressHUD ShowProgressHUD (UIView view, string text)
 		{
 			var hud = new ProgressHUD (view) { LabelText = text, Mode = MBProgressHUDMode.Indeterminate, RemoveFromSuperViewOnHide = true };

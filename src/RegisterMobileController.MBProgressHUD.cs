@@ -46,9 +46,6 @@ namespace VELSARA
 				Show (global::MBProgressHUD.MBProgressHUDMode.Text, message).Hide (true, 2);
 			}
 
-			/// <summary>
-			/// Shows the text for the service error that the exception carries.
-			/// </summary>
 			public static void ShowFailure (Exception exception)
 			{
 				ShowFailure (I18n.Get (MobileAeroCore.Core.Context.Locals.GetErrorString (exception.Message), true));

@@ -115,9 +115,6 @@ namespace VELSARA
 			PerformActionsForSettings();
 		}
 
-		/// <summary>
-		/// Puts the stored-location marker on the current position, with the fix's accuracy as its region.
-		/// </summary>
 		private void OnLocationChangedStored()
 		{
 			if (_currentLocation == null)
@@ -135,9 +132,6 @@ namespace VELSARA
 			myTableView.ReloadData();
 		}
 
-		/// <summary>
-		/// Removes the stored scene-of-accident positions: the JSON file, the loaded list and the database's records.
-		/// </summary>
 		private void DeleteSceneOfAccident()
 		{
 			try_catch(() =>

@@ -22,7 +22,6 @@ namespace VELSARA
 			this.txtCustomEmergencyNumber.Text = TORDAVANConfig.Instance.CustomEmergencyNumber;
 		}
 
-		/// <summary>An empty number goes back to the one called when none is configured.</summary>
 		[Action("OnBtnSaveClicked:")]
 		void OnBtnSaveClicked(NSObject sender)
 		{

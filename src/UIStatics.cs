@@ -56,7 +56,6 @@ namespace VELSARA
 			}
 		}
 
-		/// <summary>Gives the shared toolbar the items of a scene.</summary>
 		public static void ChangeToolbarItems (SceneInfoToolbarItems items)
 		{
 			if (items == SceneInfoToolbarItems.rightmost1) {

@@ -2,7 +2,6 @@ using UIKit;
 
 namespace VELSARA
 {
-	/// <summary>The app's colours.</summary>
 	public static class Colors
 	{
 		public static UIColor Primary
@@ -21,7 +20,6 @@ namespace VELSARA
 		}
 	}
 
-	/// <summary>The app's fonts.</summary>
 	public static class Fonts
 	{
 		public static UIFont roboto_regular(float size)
@@ -35,7 +33,6 @@ namespace VELSARA
 		}
 	}
 
-	/// <summary>Looks that the screens share.</summary>
 	public static class ViewCommon
 	{
 		public enum FadeTo

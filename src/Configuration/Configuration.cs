@@ -44,9 +44,6 @@ namespace Configuration
 			return value;
 		}
 
-		/// <summary>
-		/// Hands the value and whether the setting has one to the callback.
-		/// </summary>
 		public static void GetSetting(string key, Action<string, bool> callback)
 		{
 			var value = GetSetting(key);

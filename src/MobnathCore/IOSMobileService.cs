@@ -34,9 +34,6 @@ namespace MobnathCore
 			this.Post ("/registration/pin", new { passphrase, pin }, () => Mobile.MobileRegisterStage = Stage.Validated, callback);
 		}
 
-		/// <summary>
-		/// Forgets the stored number and stage here and has the server delete the number.
-		/// </summary>
 		public void DeleteAllMobileKeyValues ()
 		{
 			Mobile.MobileNumber = null;

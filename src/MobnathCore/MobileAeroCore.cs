@@ -18,9 +18,6 @@ namespace MobnathCore
 		{
 			static IOSMobileService service;
 
-			/// <summary>
-			/// The client of the mobile-registration server, created once under this install's passphrase.
-			/// </summary>
 			public static IOSMobileService IOSMobileService
 			{
 				get
@@ -103,9 +100,6 @@ namespace MobnathCore
 					return passphrase;
 				}
 
-				/// <summary>
-				/// Goes back to the root of the navigation that is shown: the selected tab's.
-				/// </summary>
 				public static void ShowRootController ()
 				{
 					var tabs = (UITabBarController)UIApplication.SharedApplication.Delegate.Window.RootViewController;

@@ -4,9 +4,6 @@ namespace MobnathCore
 {
 	public static class xamApp
 	{
-		/// <summary>
-		/// Shows the home: the first tab, back at its root.
-		/// </summary>
 		public static void DisplayGeneralHome ()
 		{
 			var tabs = (UITabBarController)UIApplication.SharedApplication.Delegate.Window.RootViewController;
