@@ -101,7 +101,9 @@ namespace VELSARA
 				switch (cell) {
 					case TopInfoTableCell c: c.Setup (newsletterState); break;
 					case TabTableCell c: c.Setup (newsletterState); break;
-					case SmallTextTableCell c: c.Setup (newsletterState); break;
+					// SmallTextTableCell needs a position before it is set up (its own comment says so).
+					case SmallTextTableCell c when UIStatics.currentCLLocation != null: c.Setup (newsletterState); break;
+					case SmallTextTableCell c: break;
 					case DirectionInfoTableCell c: c.Setup (newsletterState); break;
 					case SmallInfoTableCell c: c.Setup (newsletterState); break;
 					case TopInfoDoubleTableCell c: c.Setup (newsletterState); break;

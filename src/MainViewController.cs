@@ -139,7 +139,7 @@ namespace VELSARA
 		{
 			if (this.keepPollingForCustomEmergencyNumber)
 			{
-				System.Threading.Tasks.Task.Factory.StartNew(() =>
+				System.Threading.Tasks.Task.Run(() =>
 					{
 						System.Threading.Thread.Sleep(1000);
 					}
@@ -582,8 +582,8 @@ namespace VELSARA
 				// if number is set to another emergency number than the ordinary one stored by TORDAVAN Proxy
 				if (!TORDAVANConfig.Instance.CustomEmergencyNumber.Equals(TORDAVANConfig.CALL_NUMBER_IF_CUSTOM_NOT_CONFIGURED))
 				{
-					this.RemoveOldEmergencyNumber(number);
-					this.StoreEmergencyContactToAddressBook(number);
+					this.RemoveOldEmergencyNumber(TORDAVANConfig.Instance.CustomEmergencyNumber);
+					this.StoreEmergencyContactToAddressBook(TORDAVANConfig.Instance.CustomEmergencyNumber);
 				}
 
 				MakeCall((System.Uri uri) =>

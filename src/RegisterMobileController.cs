@@ -163,6 +163,7 @@ namespace VELSARA
             nfloat labEnteredNumberBottom = this.labEnteredNumber.Frame.Bottom;
 
             this.textFieldInputNumber.Hidden = false;
+            this.textFieldInputNumber.UserInteractionEnabled = true;
 
             this.labEnteredNumber.Hidden = true;
             this.textFieldInputPin.Hidden = true;
@@ -197,9 +198,8 @@ namespace VELSARA
             this.constraintAbortBtnTop.Constant = NavMobileRegistrationConstraints.NotVal_AbortBtnTop_Constant;
             this.constraintSaveBtnTop.Constant = NavMobileRegistrationConstraints.NotVal_SaveBtnTop_Constant;
 
-            // The typed number is copied into the label before the field is cleared. Reversing
-            // these two lines would leave the label empty.
-            this.labEnteredNumber.Text = this.textFieldInputNumber.Text;
+            // The label shows the number the PIN was sent to, also when the form is shown again.
+            this.labEnteredNumber.Text = MobileAeroCore.Core.Mobile.MobileNumber;
             this.textFieldInputNumber.Text = "";
 
             //property changes animation

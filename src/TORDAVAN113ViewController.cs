@@ -736,6 +736,7 @@ namespace VELSARA
 				   device.UnlockForConfiguration();
 
 				   SetFlashButton(false);
+				   StateManager.IsFlashOn = false;
 
 				   if (_flashTimer != null)
 				   {

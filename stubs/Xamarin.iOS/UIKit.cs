@@ -45,8 +45,8 @@ namespace UIKit
 			Directory.CreateDirectory (Environment.GetFolderPath (Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
 			var loop = new MainLoop ();
 			MainLoop.Running = loop;
-			SharedApplication = new UIApplication ();
 			loop.Post (_ => Launch (delegateClassName), null);
+			SharedApplication = new UIApplication ();
 			try {
 				loop.Run ();
 			} finally {

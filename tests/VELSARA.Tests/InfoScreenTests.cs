@@ -39,7 +39,10 @@ namespace VELSARA.Tests
 				NSUserDefaults.StandardUserDefaults.SetValueForKey (stored, new NSString ("STORED_LOCATION"));
 				NSUserDefaults.StandardUserDefaults.SetInt (0, "newsletterState");
 			});
+			// The Info tab opens before the first position has come in.
+			CLLocationManager.FeedLocation (null);
 			Launch (true);
+			ShowInfo ();
 			CLLocationManager.FeedLocation (here);
 			AppHost.WaitFor (() => UIStatics.currentCLLocation == here);
 		}

@@ -24,6 +24,9 @@ namespace VELSARA.Tests
 				app.FinishedLaunching (UIApplication.SharedApplication);
 				Assert.Null (app.version);
 			});
+			var again = AppHost.Launch ();
+			Assert.NotNull (again);
+			Assert.NotSame (app, again);
 		}
 
 		[Fact]

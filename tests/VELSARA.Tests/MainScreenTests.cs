@@ -111,6 +111,13 @@ namespace VELSARA.Tests
 				&& Get<UIButton> ("btnInfoOver").Enabled && Get<UIView> ("viewOverMapTop").Hidden && !Get<UIView> ("vieMapContainer").Hidden);
 			AppHost.OnMain (() => TORDAVANConfig.Instance.CustomEmergencyNumber = "22334455");
 			AppHost.WaitFor (() => Get<UILabel> ("labUserDefinedNumber").Text == "22334455");
+			// The poll sleeps off the main thread, so a tap never waits for it.
+			Assert.All (Enumerable.Range (0, 25), _ => {
+				System.Threading.Thread.Sleep (50);
+				var watch = System.Diagnostics.Stopwatch.StartNew ();
+				AppHost.OnMain (() => { });
+				Assert.InRange (watch.ElapsedMilliseconds, 0, 300);
+			});
 		}
 
 		[Fact]
@@ -212,7 +219,7 @@ namespace VELSARA.Tests
 			Feed (55.5, 12.5);
 			Tap ("btn113Call");
 			AppHost.WaitFor (() => Opened ("tel:113"));
-			Assert.Equal (new[] { "70112112", "113" }, Contacts (PersonController.EMERGENCY_CONTACT_NAME));
+			Assert.Equal (new[] { "70112112", "22334455" }, Contacts (PersonController.EMERGENCY_CONTACT_NAME));
 		}
 
 		[Fact]

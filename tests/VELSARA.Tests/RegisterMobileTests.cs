@@ -109,6 +109,8 @@ namespace VELSARA.Tests
 			AppHost.OnMain (() => Assert.Contains (AppDelegate.current.Window.Subviews.OfType<MBProgressHUD.MTMBProgressHUD> (),
 				hud => !hud.Hidden && hud.LabelText == "The PIN is not correct."));
 			Assert.Equal (Stage.NotValidated, MobileAeroCore.Core.Mobile.MobileRegisterStage);
+			screen = Push ();
+			AppHost.OnMain (() => Assert.Equal (Number, Get<UILabel> ("labEnteredNumber").Text));
 		}
 
 		[Fact]
@@ -138,6 +140,7 @@ namespace VELSARA.Tests
 				Assert.True (Get<UIButton> ("btnDelete").Hidden);
 				Assert.False (Get<UIButton> ("btnGetPin").Hidden);
 				Assert.False (Get<UITextField> ("textFieldInputNumber").Hidden);
+				Assert.True (Get<UITextField> ("textFieldInputNumber").UserInteractionEnabled);
 			});
 		}
 

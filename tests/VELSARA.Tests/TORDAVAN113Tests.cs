@@ -99,6 +99,7 @@ namespace VELSARA.Tests
 			AppHost.WaitFor (() => torch.TorchMode == AVCaptureTorchMode.Off, 2000);
 			AppHost.OnMain (() => Assert.Equal ("UIImage Light_Passiv", Image ()));
 			Assert.Equal ("False", Setting ());
+			Assert.False (StateManager.IsFlashOn);
 		}
 
 		[Fact]
