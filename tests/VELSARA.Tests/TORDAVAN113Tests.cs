@@ -102,50 +102,72 @@ namespace VELSARA.Tests
 			Assert.False (StateManager.IsFlashOn);
 		}
 
+		// Opens the map with the navigation bar's map button; the returned action taps the map's button of that title.
+		static Action<string> OpenMap (TORDAVAN113ViewController vc)
+		{
+			var map = AppHost.OnMain (() => {
+				vc.NavigationItem.LeftBarButtonItem.Tap ();
+				return (MapViewController)vc.NavigationController.TopViewController;
+			});
+			Assert.Same (StateManager.MapCamera, map.MapCamera);
+			return title => AppHost.OnMain (() => map.View.Subviews.OfType<UIButton> ().Single (b => b.Title (UIControlState.Normal) == title)
+				.SendActionForControlEvents (UIControlEvent.TouchUpInside));
+		}
+
 		[Fact]
 		public void SceneOfAccidentPositionsAreStoredLoadedAndDeleted ()
 		{
 			var vc = Open ();
 			Feed (59.0, 10.0);
-			Post ("LocationRemoveEventOccured");
-			Post ("LocationRemoveEventOccured");
+			var tap = OpenMap (vc);
+			tap ("Scene of accident");
+			Assert.Equal (LeftState.SceneOfAccident, StateManager.LeftSideState);
+			tap ("Store location");
+			AppHost.OnMain (() => Assert.Equal ("Stored location 59, 10", Outlet<UITableView> (vc, "myTableView").VisibleCells.Last ().TextLabel.Text));
+			tap ("Remove location");
+			Assert.Single (Stored ());
+			Assert.Equal (1, DatabaseRows ());
+			Assert.Null (StateManager.MapCamera.Marker);
+			Feed (59.001, 10.0);
+			tap ("Remove location");
 			var stored = Stored ();
 			Assert.Equal (2, stored.Count);
 			var now = UnixTimeStampUtility.ConvertToTimestamp (DateTime.Now);
 			Assert.All (stored, p => Assert.InRange (double.Parse (p.timestamp), now - 60, now));
 			Assert.Equal (2, DatabaseRows ());
-			Assert.Null (StateManager.MapCamera.Marker);
 
-			// The scene tab loads the stored list: the next position continues its session.
+			// The scene button loads the stored list: the next position continues its session.
 			File.WriteAllText (StoreFile, JsonConvert.SerializeObject (new[] { new ClosedPositioModel { sessionId = 7, userName = "ann" } }));
-			Post ("SceneOfAccidentTabSelectedOccured");
-			Post ("LocationRemoveEventOccured");
+			tap ("Scene of accident");
+			tap ("Remove location");
 			Assert.Equal (new[] { 7, 7 }, Stored ().Select (p => p.sessionId));
 
-			Post ("DeleteStoredLocation");
+			tap ("Delete stored locations");
 			Assert.False (File.Exists (StoreFile));
 			Assert.Equal (0, DatabaseRows ());
 
 			// With the scene state on, a move outside the marker's region moves the marker.
-			Feed (59.001, 10.0);
 			Feed (59.002, 10.0);
-			AppHost.WaitFor (() => StateManager.MapCamera.Marker?.Latitude == 59.002);
+			Feed (59.003, 10.0);
+			AppHost.WaitFor (() => StateManager.MapCamera.Marker?.Latitude == 59.003);
+			tap ("My position");
+			Assert.Equal (LeftState.MyPosition, StateManager.LeftSideState);
 		}
 
 		[Fact]
 		public void SceneOfAccidentStoreMakesAMissingFolderAndKeepsTheListOnAnEmptyFile ()
 		{
 			var container = Path.Combine (Path.GetTempPath (), "velsara-test-" + Guid.NewGuid ().ToString ("N"), "container");
-			Open (ConfigurationSettings.SettingsKeyFilePathToLocalDataContainer, container, ConfigurationSettings.SettingsKeyUsername, "bob");
+			var tap = OpenMap (Open (ConfigurationSettings.SettingsKeyFilePathToLocalDataContainer, container, ConfigurationSettings.SettingsKeyUsername, "bob"));
 			Feed (58.0, 9.0);
-			Post ("SceneOfAccidentTabSelectedOccured");
-			Post ("LocationRemoveEventOccured");
+			tap ("Scene of accident");
+			tap ("Remove location");
 			Assert.Equal ("bob", Assert.Single (Stored ()).userName);
 			Assert.Equal (1, DatabaseRows ());
 
 			File.WriteAllText (StoreFile, "");
-			Post ("SceneOfAccidentTabSelectedOccured");
-			Post ("LocationRemoveEventOccured");
+			tap ("Scene of accident");
+			tap ("Remove location");
 			Assert.Equal (2, Stored ().Count);
 		}
 
