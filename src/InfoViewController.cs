@@ -102,8 +102,7 @@ namespace VELSARA
 					case TopInfoTableCell c: c.Setup (newsletterState); break;
 					case TabTableCell c: c.Setup (newsletterState); break;
 					// SmallTextTableCell needs a position before it is set up (its own comment says so).
-					case SmallTextTableCell c when UIStatics.currentCLLocation != null: c.Setup (newsletterState); break;
-					case SmallTextTableCell c: break;
+					case SmallTextTableCell c: if (UIStatics.currentCLLocation != null) c.Setup (newsletterState); break;
 					case DirectionInfoTableCell c: c.Setup (newsletterState); break;
 					case SmallInfoTableCell c: c.Setup (newsletterState); break;
 					case TopInfoDoubleTableCell c: c.Setup (newsletterState); break;
