@@ -343,7 +343,7 @@ namespace VELSARA
 
         /// <summary>
         /// Posts the notification with the stored location (storedCLLocation0), the tracked position
-        /// (storedCLLocation1) and the current one; the cells read it under the centre's key "ObjectFromKey".
+        /// (storedCLLocation1) and the current one.
         /// </summary>
         void PostPositions(string name)
         {
@@ -356,7 +356,6 @@ namespace VELSARA
                 positions.SetValueForKey(UIStatics.currentCLLocation, new NSString("currentCLLocation"));
             }
             var notification = NSNotification.FromName(name, this, positions);
-            NSNotificationCenter.DefaultCenter.SetValueForKey(notification, new NSString("ObjectFromKey"));
             NSNotificationCenter.DefaultCenter.PostNotification(notification);
         }
 

@@ -23,8 +23,8 @@ namespace VELSARA
 		//
 	
 		public void Setup(int state) {
-			// Setup adds the handler each time it is called, so a reused cell that is set up twice
-			// logs once per extra subscription.
+			// A reused cell that is set up again keeps its one subscription.
+			btnButton.TouchDown -= OnButtonClicked;
 			btnButton.TouchDown += OnButtonClicked;
 		}
 	}

@@ -14,12 +14,13 @@ namespace VELSARA
 		// PUBLIC METHODS
 		//
 
+		NSObject gpsObserver, gpsHeadingObserver;
+
 		public void Setup(int state) {
-			// Observers...
-			NSNotificationCenter.DefaultCenter.AddObserver ((NSString)"GPSEventOccured", OnGPSEventOccured);
-			// Both GPS notifications are observed by block, so the later RemoveObserver calls with
-			// this cell as observer do not match these registrations.
-			NSNotificationCenter.DefaultCenter.AddObserver ((NSString)"GPSHeadingEventOccured", OnGPSHeadingEventOccured);
+			// Observers... Both GPS notifications are observed by block; the tokens are kept, so a
+			// cell set up again keeps its one registration and WillRemoveSubview removes them.
+			gpsObserver = gpsObserver ?? NSNotificationCenter.DefaultCenter.AddObserver ((NSString)"GPSEventOccured", OnGPSEventOccured);
+			gpsHeadingObserver = gpsHeadingObserver ?? NSNotificationCenter.DefaultCenter.AddObserver ((NSString)"GPSHeadingEventOccured", OnGPSHeadingEventOccured);
 		}
 
 		public void OnGPSEventOccured(NSNotification notification) {
@@ -44,7 +45,7 @@ namespace VELSARA
 				imgTemp.SetNeedsDisplay();
 			}
 			// Redraws the arrows on every position update, not only on heading changes.
-			ShowDirection();
+			ShowDirection(notification);
 		}
 
 		public void OnGPSHeadingEventOccured(NSNotification notification) {
@@ -52,24 +53,24 @@ namespace VELSARA
 			// ignored.
 			if (imgImage.Hidden)
 				return;
-			ShowDirection();
+			ShowDirection(notification);
 		}
 
-		void ShowDirection() {
+		void ShowDirection(NSNotification notification) {
 			if (imgImage.Hidden)
 				return;
 
-			// Locations come from the userInfo of a notification looked up by key, not from the
-			// notification passed in.
-			NSDictionary dictionary = ((NSNotification) NSNotificationCenter.DefaultCenter.ValueForKey (new NSString("ObjectFromKey"))).UserInfo;
+			// Locations come from the userInfo of the notification passed in.
+			NSDictionary dictionary = notification.UserInfo;
 
 			// Get..
 			CLLocation storedCLLocation0 = (CLLocation) dictionary.ObjectForKey(new NSString("storedCLLocation0"));
 			CLLocation storedCLLocation1 = (CLLocation) dictionary.ObjectForKey(new NSString("storedCLLocation1"));
 			CLLocation currentCLLocation = (CLLocation) dictionary.ObjectForKey(new NSString("currentCLLocation"));
-			// Needs both a stored and a current fix; storedCLLocation1 is used below but is not
-			// checked here.
+			// Needs the stored location, the tracked position (for the bearing below) and a current fix.
 			if (storedCLLocation0 == null)
+				return;
+			if (storedCLLocation1 == null)
 				return;
 			if (currentCLLocation == null)
 				return;
@@ -110,9 +111,12 @@ namespace VELSARA
 
 		public override void WillRemoveSubview (UIView uiview)
 		{
-			// Removing only this observer name; other cells use the same names.
-			NSNotificationCenter.DefaultCenter.RemoveObserver (this, new NSString("GPSEventOccured"), null);
-			NSNotificationCenter.DefaultCenter.RemoveObserver (this, new NSString("GPSHeadingEventOccured"), null);
+			// Removing only this cell's registrations; other cells use the same names.
+			if (gpsObserver != null)
+				NSNotificationCenter.DefaultCenter.RemoveObserver (gpsObserver, new NSString("GPSEventOccured"), null);
+			if (gpsHeadingObserver != null)
+				NSNotificationCenter.DefaultCenter.RemoveObserver (gpsHeadingObserver, new NSString("GPSHeadingEventOccured"), null);
+			gpsObserver = gpsHeadingObserver = null;
 			// Hiding imgImage here also stops pending heading updates from drawing.
 			imgTemp.Hidden = true;
 			imgTemp2.Hidden = true;

@@ -122,19 +122,26 @@ namespace VELSARA
 		// PRIVATE METHODS
 		//
 		
+		// The observers are blocks: they are removed by the tokens AddObserver returns.
+		NSObject noThankyouObserver, locationStoredObserver, newsletterSendObserver;
+
 		void SetupObservers() {
 			// Removing first keeps a second call from registering the handlers twice.
-			NSNotificationCenter.DefaultCenter.RemoveObserver (this, new NSString("NewsletterNoThankyouHasClicked"), null);
-			NSNotificationCenter.DefaultCenter.RemoveObserver (this, new NSString("LocationStoredHasChanged"), null);
-			NSNotificationCenter.DefaultCenter.AddObserver (
+			if (noThankyouObserver != null)
+				NSNotificationCenter.DefaultCenter.RemoveObserver (noThankyouObserver, new NSString("NewsletterNoThankyouHasClicked"), null);
+			if (locationStoredObserver != null)
+				NSNotificationCenter.DefaultCenter.RemoveObserver (locationStoredObserver, new NSString("LocationStoredHasChanged"), null);
+			if (newsletterSendObserver != null)
+				NSNotificationCenter.DefaultCenter.RemoveObserver (newsletterSendObserver, new NSString("NewsletterSendHasClicked"), null);
+			noThankyouObserver = NSNotificationCenter.DefaultCenter.AddObserver (
 				(NSString)"NewsletterNoThankyouHasClicked", 
 				new Action<NSNotification>(HandleNewsletterNoThankyouOccured)
 			);
-			NSNotificationCenter.DefaultCenter.AddObserver (
+			locationStoredObserver = NSNotificationCenter.DefaultCenter.AddObserver (
 				(NSString)"LocationStoredHasChanged", 
 				new Action<NSNotification>(HandleLocationStoredChangeOccured)
 			);
-			NSNotificationCenter.DefaultCenter.AddObserver (
+			newsletterSendObserver = NSNotificationCenter.DefaultCenter.AddObserver (
 				(NSString)"NewsletterSendHasClicked", 
 				new Action<NSNotification>(HandleNewsletterSendOccured)
 			);
@@ -241,18 +248,19 @@ namespace VELSARA
 			SetupToolbarItems ();
 			SetupTable ();
 			SetupHeader ();
-			SetupObservers ();
 		}
 		
 		public override void ViewDidAppear(bool animated) {
 			base.ViewDidAppear(animated);
+			// On every appearance, as ViewWillDisappear removes two of them.
+			SetupObservers ();
 		}
 
 		public override void ViewWillDisappear (bool animated)
 		{
 			// Matches the removals in SetupObservers; the screen stops reacting while hidden.
-			NSNotificationCenter.DefaultCenter.RemoveObserver (this, new NSString("NewsletterNoThankyouHasClicked"), null);
-			NSNotificationCenter.DefaultCenter.RemoveObserver (this, new NSString("LocationStoredHasChanged"), null);
+			NSNotificationCenter.DefaultCenter.RemoveObserver (noThankyouObserver, new NSString("NewsletterNoThankyouHasClicked"), null);
+			NSNotificationCenter.DefaultCenter.RemoveObserver (locationStoredObserver, new NSString("LocationStoredHasChanged"), null);
 			base.ViewWillDisappear (animated);
 		}
 

@@ -96,7 +96,7 @@ namespace VELSARA
         {
             // The bar is hidden after the view has appeared, so it can be briefly visible during
             // the push.
-            NavigationController.SetNavigationBarHidden(true, false);
+            NavigationController?.SetNavigationBarHidden(true, false);
             base.ViewDidAppear(animated);
         }
 

@@ -94,7 +94,7 @@ namespace VELSARA
 						txtEmailOrMobile.BecomeFirstResponder ();
 						return;
 					} 
-				} else if (txtEmailOrMobile.Text.Contains ("+") || txtEmailOrMobile.Text.ToCharArray ()[0] >= 48 && txtEmailOrMobile.Text.ToCharArray ()[0] <= 57) {
+				} else {
 					if (!mobileRegex.IsMatch (txtEmailOrMobile.Text)) {
 						AlertMgr.ShowCustomAlert ("The mobile number is invalid. Please \r\nensure that it includes a valid +international dialing code followed by numbers.");
 						txtEmailOrMobile.Text = "";
@@ -105,9 +105,6 @@ namespace VELSARA
 
 				// do registration
 				DoPerformRegNewsletter (txtEmailOrMobile.Text.Trim());
-				// The member button is hidden as soon as the request starts, before the backend
-				// replies.
-				this.parent.btnMember.Hidden = true;
 			}
 		}
 		
@@ -142,6 +139,8 @@ namespace VELSARA
 			// A null reply counts as failure; the subscription is cached and the screen closed
 			// only on success.
 			if (ret != null) {
+				// The member button goes once the backend has registered the entry.
+				this.parent.btnMember.Hidden = true;
 				CacheMgr.EmailSubscription = email;
 				AlertMgr.ShowCustomAlert ((await new Translation ().GetTranslation ("NewsSubscribmsg", "12.0.0.0")).label.ToString ());
 				LoggerMgr.Warning (ret);

@@ -27,10 +27,10 @@ namespace VELSARA
 		void NotifySendClicked() {
 			txtEmailOrMobile.ResignFirstResponder();
 			string email = this.txtEmailOrMobile.Text;
-			// Only checks that the text splits into exactly two parts around one '@'; a mobile
-			// number fails this.
+			// An e-mail entry must split into exactly two parts around one '@'; a mobile number
+			// (the field's other content type) is sent as it is.
 			string[] components = email.Split(new char[] { '@' });
-			if (components.Length != 2) {
+			if ((txtEmailOrMobile.TextContentType == UITextContentType.EmailAddress) && (components.Length != 2)) {
 				UIAlertView alert = new UIAlertView("Nelze registrovat, email je nekompletní (nebo chybí zavináč)", "", null, "OK", null);
                 alert.Show();
 				return;

@@ -37,15 +37,14 @@ namespace VELSARA
 			// The cell itself, fetched as a UIView through its native handle, supplies the row
 			// width.
 			var uiView = (UIView) Runtime.GetNSObject(Handle);
-			// Height is measured from the label text before SetupText replaces it with an empty
-			// string, so it reflects the previous text.
+			// Height is measured from the text SetupText puts in the label.
+			SetupText(0);
 			var size = UIStringDrawing.StringSize
 				(
 					labLabel.Text, 
 					labLabel.Font, 
 					new CGSize(labLabel.Frame.Width, float.MaxValue)
 				);
-			SetupText(0);
 			// The label spans the width minus a 5 point margin each side, starting under the
 			// header; for a 320 point cell it is 310 wide.
 			labLabel.Frame = new CGRect(
@@ -59,14 +58,14 @@ namespace VELSARA
 
 		public void OnGPSEventOccured(NSNotification notification) {
 			var uiView = (UIView) Runtime.GetNSObject(Handle);
+			// Same layout as Setup; keep the two in step.
+			SetupText(0);
 			var size = UIStringDrawing.StringSize
 				(
 					labLabel.Text, 
 					labLabel.Font, 
 					new CGSize(labLabel.Frame.Width, float.MaxValue)
 				);
-			// Same layout as Setup; keep the two in step.
-			SetupText(0);
 			labLabel.Frame = new CGRect(
 				5, 
 				labHeader.Frame.Bottom, 

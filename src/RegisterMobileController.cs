@@ -152,6 +152,7 @@ namespace VELSARA
             this.btnGetPin.Hidden = false;
             this.btnCancel.Hidden = true;
             this.btnSavePin.Hidden = true;
+            this.labInfoHeader.Hidden = false;
 
             this.constraintAbortBtnTop.Constant = NavMobileRegistrationConstraints.NotReg_AbortBtnTop_Constant;
             this.constraintSaveBtnTop.Constant = NavMobileRegistrationConstraints.NotReg_SaveBtnTop_Constant;
@@ -469,18 +470,16 @@ namespace VELSARA
                         }
                         else
                         {
-                            // After the number is saved, the stage is set to NotValidated and
+                            // After the number is saved, the stage is set to NotValidated once and
                             // re-read every 4 seconds for at most 90 seconds. If it still reads
                             // NotValidated after a delay, the PIN form is shown and the loop
-                            // returns. If something else changes the stage first, the loop keeps
-                            // resetting it on each pass until the time runs out.
+                            // returns. If something else changes the stage first (Back abandons the
+                            // registration), that stage is kept and the loop runs out.
                             DateTime TimeOutTime = DateTime.UtcNow.AddSeconds(90);
                             bool exit = false;
+                            MobileAeroCore.Core.Mobile.MobileRegisterStage = Stage.NotValidated;
                             while (!exit)
                             {
-                                // The stage is written before each delay, so only a change made
-                                // during the 4 second wait can make the check below fail.
-                                MobileAeroCore.Core.Mobile.MobileRegisterStage = Stage.NotValidated;
                                 await Task.Delay(4000);
                                 string stageString = MobileAeroCore.Core.Mobile.MobileRegisterStage.GetStringValue();
                                 if (stageString.Equals(Stage.NotValidated.GetStringValue()) == true)

@@ -22,9 +22,15 @@ namespace VELSARA
 		// PUBLIC METHODS
 		//
 
+		EventHandler buttonHandler;
+
 		public void Setup(int state) {
-			// Tapping passes null as sender, so the action must not rely on it.
-			btnButton.TouchUpInside += (object s, EventArgs e) => { OnButtonClicked(null); };
+			// Tapping passes null as sender, so the action must not rely on it. A reused cell that
+			// is set up again keeps its one handler.
+			if (buttonHandler == null) {
+				buttonHandler = (object s, EventArgs e) => { OnButtonClicked(null); };
+				btnButton.TouchUpInside += buttonHandler;
+			}
 		}
 	}
 

@@ -14,10 +14,13 @@ namespace VELSARA
 		// PUBLIC METHODS
 		//
 
+		NSObject gpsObserver, timePassedObserver;
+
 		public void Setup(int inputState) {
-			// Observers...
-			NSNotificationCenter.DefaultCenter.AddObserver ((NSString)"GPSEventOccured", OnGPSEventOccured);
-			NSNotificationCenter.DefaultCenter.AddObserver ((NSString)"TimePassedOccured", OnTimePassedOccured);
+			// Observers... The tokens are kept, so a cell set up again keeps its one registration
+			// and WillRemoveSubview removes them.
+			gpsObserver = gpsObserver ?? NSNotificationCenter.DefaultCenter.AddObserver ((NSString)"GPSEventOccured", OnGPSEventOccured);
+			timePassedObserver = timePassedObserver ?? NSNotificationCenter.DefaultCenter.AddObserver ((NSString)"TimePassedOccured", OnTimePassedOccured);
 		}
 
 		public void OnGPSEventOccured(NSNotification notification) {
@@ -40,8 +43,11 @@ namespace VELSARA
 
 		public override void WillRemoveSubview (UIView uiview)
 		{
-			NSNotificationCenter.DefaultCenter.RemoveObserver (this, new NSString("GPSEventOccured"), null);
-			NSNotificationCenter.DefaultCenter.RemoveObserver (this, new NSString("TimePassedOccured"), null);
+			if (gpsObserver != null)
+				NSNotificationCenter.DefaultCenter.RemoveObserver (gpsObserver, new NSString("GPSEventOccured"), null);
+			if (timePassedObserver != null)
+				NSNotificationCenter.DefaultCenter.RemoveObserver (timePassedObserver, new NSString("TimePassedOccured"), null);
+			gpsObserver = timePassedObserver = null;
 			// Hiding the views makes any later update a no-op on this removed cell.
 			if (labLabelFlash.Hidden == false)
 				labLabelFlash.Hidden = true;

@@ -117,16 +117,14 @@ namespace VELSARA.Tests
 			var send = Outlet<UIButton> (cell, "btnSend");
 			Type (cell, "jan@novak");
 			Assert.False (send.Enabled);
-			Type (cell, "+420 777 123 456");
-			Assert.True (send.Enabled);
-			Tap (cell, "btnSend");
-			Assert.True (AppHost.OnMain (() => Alerted ("Nelze registrovat, email je nekompletní (nebo chybí zavináč)")));
-			Type (cell, "jan.novak@example.cz");
-			Assert.True (send.Enabled);
-			Tap (cell, "btnSend");
-			AppHost.WaitFor (() => !AppDelegate.current.Window.Subviews.OfType<MTMBProgressHUD> ().Any ());
-			var reply = await new HttpClient ().PostAsync (server.Url + "/newsletter", new StringContent ("{\"email\":\"jan.novak@example.cz\"}"));
-			Assert.Contains ("Already registered", await reply.Content.ReadAsStringAsync ());
+			foreach (var entry in new[] { "+420 777 123 456", "jan.novak@example.cz" }) {
+				Type (cell, entry);
+				Assert.True (send.Enabled);
+				Tap (cell, "btnSend");
+				AppHost.WaitFor (() => !AppDelegate.current.Window.Subviews.OfType<MTMBProgressHUD> ().Any ());
+				var reply = await new HttpClient ().PostAsync (server.Url + "/newsletter", new StringContent ("{\"email\":\"" + entry + "\"}"));
+				Assert.Contains ("Already registered", await reply.Content.ReadAsStringAsync ());
+			}
 
 			Tap (cell, "btnNoThanks");
 			AppHost.WaitFor (() => Table (info).VisibleCells.Length == 12 && UIStatics.newsletterState == 0);

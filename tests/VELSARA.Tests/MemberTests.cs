@@ -44,7 +44,7 @@ namespace VELSARA.Tests
 			var field = Field (member);
 			Tap (member, "Register");
 			Assert.Equal ("Please enter your e-mail address or mobile number.", Alert (app));
-			foreach (var (entry, kind) in new[] { ("a@b", "email address"), ("0123", "mobile number") }) {
+			foreach (var (entry, kind) in new[] { ("a@b", "email address"), ("0123", "mobile number"), ("newsletter", "mobile number") }) {
 				AppHost.OnMain (() => field.Text = entry);
 				Tap (member, "Register");
 				Assert.StartsWith ("The " + kind + " is invalid.", Alert (app));
@@ -65,9 +65,11 @@ namespace VELSARA.Tests
 		[Fact]
 		public void RefusedRegistrationShowsTheErrorAndStays ()
 		{
-			var app = AppHost.Launch (serverUrl: StubServer.Start (0).Url);
+			var server = StubServer.Start (0);
+			server.Stop ();
+			var app = AppHost.Launch (serverUrl: server.Url);
 			var member = OpenMember (app);
-			AppHost.OnMain (() => Field (member).Text = "newsletter");
+			AppHost.OnMain (() => Field (member).Text = "+44 1234567");
 			Tap (member, "Register");
 			AppHost.WaitFor (() => app.Window.RootViewController.PresentedViewController != null);
 			Assert.Equal ("Something went wrong. Please try again later.", Alert (app));

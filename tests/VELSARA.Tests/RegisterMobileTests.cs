@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using CoreAnimation;
 using MobnathCore;
 using MobnathCore.DataClasses;
@@ -111,6 +112,18 @@ namespace VELSARA.Tests
 			Assert.Equal (Stage.NotValidated, MobileAeroCore.Core.Mobile.MobileRegisterStage);
 			screen = Push ();
 			AppHost.OnMain (() => Assert.Equal (Number, Get<UILabel> ("labEnteredNumber").Text));
+		}
+
+		[Fact]
+		public void BackWhileWaitingForThePinFormAbandonsTheRegistration ()
+		{
+			AppHost.OnMain (() => Get<UITextField> ("textFieldInputNumber").Text = Number);
+			KeypadDone ("textFieldInputNumber");
+			AppHost.WaitFor (() => MobileAeroCore.Core.Mobile.MobileRegisterStage == Stage.NotValidated);
+			Tap ("btnBack");
+			// The screen reads the stage every 4 seconds: two reads pass.
+			Thread.Sleep (9000);
+			Assert.Equal (Stage.NotRegistered, MobileAeroCore.Core.Mobile.MobileRegisterStage);
 		}
 
 		[Fact]
