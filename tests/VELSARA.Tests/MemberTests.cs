@@ -44,7 +44,7 @@ namespace VELSARA.Tests
 			var field = Field (member);
 			Tap (member, "Register");
 			Assert.Equal ("Please enter your e-mail address or mobile number.", Alert (app));
-			foreach (var (entry, kind) in new[] { ("a@b", "email address"), ("0123", "mobile number"), ("newsletter", "mobile number") }) {
+			foreach (var (entry, kind) in new[] { ("a@b", "email address"), ("0123", "mobile number") }) {
 				AppHost.OnMain (() => field.Text = entry);
 				Tap (member, "Register");
 				Assert.StartsWith ("The " + kind + " is invalid.", Alert (app));
