@@ -197,10 +197,13 @@ namespace VELSARA
 			}
 		}
 
+		// Held here: iOS stops a call center's events once it is collected.
+		CTCallCenter callCenter;
+
 		void StartInCallTracking()
 		{
 			this.hasPlacedEmergencyCall = true;
-			CTCallCenter callCenter = new CTCallCenter();
+			this.callCenter = new CTCallCenter();
 			callCenter.CallEventHandler = this.OnCallCenterEventOccured;
 		}
 
@@ -710,11 +713,13 @@ namespace VELSARA
 		}
 
 		/// <summary>
-		/// Dropping the location manager makes the next foreground entry start GPS tracking afresh.
+		/// Stopping and dropping the location manager makes the next foreground entry start GPS
+		/// tracking afresh.
 		/// </summary>
 		public void HandleOnEnteredBackground(NSNotification notification)
 		{
 			MyLog.Write("EnteredBackground occurred");
+			this.locationManager?.StopUpdatingLocation();
 			this.locationManager = null;
 
 			NetworkComm.TORDAVANProxyRequestTimeLimit = 0.0;
@@ -943,9 +948,10 @@ namespace VELSARA
 		{
 			MyLog.Debug("UpdateAddress()");
 
-			// A known address is kept as it is. Setting address to null, as ResetGPSVariables
-			// does, forces a new reverse geocode.
-			if (this.address != null)
+			// A known address is kept until the position has moved significantly from where it
+			// was looked up. Setting address to null, as ResetGPSVariables does, forces a new
+			// reverse geocode.
+			if (this.address != null && this.point2_magic68_ifenough_distanceBetweenCurrentPositionAndStartLocation <= this.neededAccuracyConstant)
 			{
 				MyLog.Debug(this.TAG + "Address decided earlier. Display again. NOT do some GeoCoder_ReverseGeocodeCompletion");
 			}

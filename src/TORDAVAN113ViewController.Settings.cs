@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using CoreLocation;
+using CoreTelephony;
 using Foundation;
 using UIKit;
 using VELSARA.Core;
@@ -26,6 +27,10 @@ namespace VELSARA
 		private CLLocation _lastCrossedLocation;
 		private CLLocation nextLocation;
 		private double _distFilter;
+
+		// Held here: iOS stops the events of a network info or call center once it is collected.
+		private CTTelephonyNetworkInfo netInfo;
+		private CTCallCenter callCenter;
 
 		/// <summary>
 		/// The stored-location marker's region: moves inside it leave the marker where it is.

@@ -226,7 +226,7 @@ namespace VELSARA
 
 		private void StartCellReceptionTracking()
 		{
-			var netInfo = new CTTelephonyNetworkInfo();
+			netInfo = new CTTelephonyNetworkInfo();
 			netInfo.SubscriberCellularProviderDidUpdateNotifier = TelephoneProviderUpdatedEvent;
             // When a carrier is already known it is applied at once and no loading HUD is shown.
             if(netInfo.SubscriberCellularProvider != null)
@@ -285,7 +285,7 @@ namespace VELSARA
 
 		private void StartInCallTracking()
 		{
-			var callCenter = new CTCallCenter();
+			callCenter = new CTCallCenter();
 			callCenter.CallEventHandler = OnCallCenterEventOccured;
 		}
 
@@ -390,11 +390,12 @@ namespace VELSARA
 							
 					// When the new fix lies within its own horizontal accuracy of lastCoord, the
 					// device counts as not moving. If the accuracy also reaches the 1 m target,
-					// position and heading updates stop.
+					// position and heading updates stop; a negative vertical accuracy (no valid
+					// altitude) does not reach it.
 					if (lastCoord != null && new CLLocation(lastCoord.Value.Latitude, lastCoord.Value.Longitude).DistanceFrom(_currentLocation) <= _currentLocation.HorizontalAccuracy)
 					{
 
-						if (_currentLocation.VerticalAccuracy <= PositionTracking.Shared.Location.LocationManager.DesiredAccuracy || _currentLocation.HorizontalAccuracy <= PositionTracking.Shared.Location.LocationManager.DesiredAccuracy)
+						if ((_currentLocation.VerticalAccuracy >= 0 && _currentLocation.VerticalAccuracy <= PositionTracking.Shared.Location.LocationManager.DesiredAccuracy) || _currentLocation.HorizontalAccuracy <= PositionTracking.Shared.Location.LocationManager.DesiredAccuracy)
 						{
 							PositionTracking.Shared.Location.LocationManager.StopUpdatingLocation();
 							PositionTracking.Shared.Location.LocationManager.StopUpdatingHeading();
@@ -941,7 +942,7 @@ namespace VELSARA
 			locationService.PositionsChanged -= OnGPSChange;
 			locationService.PositionsChanged += OnGPSChange;
 
-			var call = new CTCarrier();
+			var call = new CTTelephonyNetworkInfo().SubscriberCellularProvider ?? new CTCarrier();
 
 			// On the simulator a missing carrier value keeps the previous one; on a device it
 			// becomes "Unknown" or "0".
@@ -996,22 +997,20 @@ namespace VELSARA
 		    // On iOS 7 and later the sender is a UIAlertView and button 1 opens Settings.
 		    // Otherwise it is an action sheet and any non-cancel button opens Settings.
 		    if (ProjectConstants.IsRunningOniOS7AndAbove())
-		        ((UIAlertView)s).Clicked += (se, ev) =>
 		        {
-		            if (ev.ButtonIndex == 1)
+		            if (b.ButtonIndex == 1)
 		            {
 		                UIApplication.SharedApplication.OpenUrl(new NSUrl(UIApplication.OpenSettingsUrlString));
 		            }
-		        };
+		        }
 		    else
-		        ((UIActionSheet)s).Clicked += (se, ev) =>
 		        {
-		            if (((UIActionSheet)se).CancelButtonIndex != ev.ButtonIndex)
+		            if (((UIActionSheet)s).CancelButtonIndex != b.ButtonIndex)
 		            {
 		                UIApplication.SharedApplication.OpenUrl(new NSUrl(UIApplication.OpenSettingsUrlString));
 		            }
                     
-		        };
+		        }
 		}
 		#endregion  
 	}

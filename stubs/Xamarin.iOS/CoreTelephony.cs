@@ -1,7 +1,8 @@
 // Stand-in for iOS's CoreTelephony framework: the calls and the carrier are those fed to it (FeedCall, FeedCarrier).
-// As on iOS, the handlers run off the main thread: on the thread that feeds them.
+// As on iOS, the handlers run off the main thread: on the thread that feeds them, and a call center or network info
+// that nothing holds any more is collected and hears nothing.
 using System;
-using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Foundation;
 
 namespace CoreTelephony
@@ -23,12 +24,11 @@ namespace CoreTelephony
 
 	public class CTCallCenter : NSObject
 	{
-		static readonly List<CTCallCenter> centers = new List<CTCallCenter> ();
+		static readonly ConditionalWeakTable<CTCallCenter, object> centers = new ConditionalWeakTable<CTCallCenter, object> ();
 
 		public CTCallCenter ()
 		{
-			lock (centers)
-				centers.Add (this);
+			centers.Add (this, null);
 		}
 
 		public Action<CTCall> CallEventHandler { get; set; }
@@ -38,11 +38,8 @@ namespace CoreTelephony
 		{
 			Console.WriteLine ("[iOS] call " + callState.Replace ("CTCallState", "").ToLowerInvariant ());
 			var call = new CTCall (callState);
-			CTCallCenter[] all;
-			lock (centers)
-				all = centers.ToArray ();
-			foreach (var center in all)
-				center.CallEventHandler?.Invoke (call);
+			foreach (var center in centers)
+				center.Key.CallEventHandler?.Invoke (call);
 		}
 	}
 
@@ -67,13 +64,12 @@ namespace CoreTelephony
 
 	public class CTTelephonyNetworkInfo : NSObject
 	{
-		static readonly List<CTTelephonyNetworkInfo> infos = new List<CTTelephonyNetworkInfo> ();
+		static readonly ConditionalWeakTable<CTTelephonyNetworkInfo, object> infos = new ConditionalWeakTable<CTTelephonyNetworkInfo, object> ();
 		static CTCarrier carrier;
 
 		public CTTelephonyNetworkInfo ()
 		{
-			lock (infos)
-				infos.Add (this);
+			infos.Add (this, null);
 		}
 
 		/// <summary>The carrier of the SIM; null until one is fed.</summary>
@@ -85,11 +81,11 @@ namespace CoreTelephony
 		{
 			Console.WriteLine ("[iOS] carrier " + carrierName + " (" + mobileCountryCode + " " + mobileNetworkCode + ")");
 			var fed = carrier = new CTCarrier (carrierName, mobileCountryCode, mobileNetworkCode);
-			CTTelephonyNetworkInfo[] all;
-			lock (infos)
-				all = infos.ToArray ();
-			foreach (var info in all)
-				info.SubscriberCellularProviderDidUpdateNotifier?.Invoke (fed);
+			foreach (var info in infos)
+				info.Key.SubscriberCellularProviderDidUpdateNotifier?.Invoke (fed);
 		}
+
+		/// <summary>Test hook: the phone has no SIM, so no carrier is known until one is fed.</summary>
+		public static void RemoveCarrier () => carrier = null;
 	}
 }

@@ -176,6 +176,9 @@ namespace VELSARA.Tests
 			Feed (56.1573, 10.2107);
 			AppHost.WaitFor (() => Get<UILabel> ("labLocationNorth").Text == "56.15730");
 			AppHost.OnMain (() => Assert.Equal ("Clemens Bro i 8000 Aarhus C", Title ("btnAddress")));
+			AddPlace (56.16, 10.2107, 50, "Mejlgade", "8000", "Aarhus C");
+			Feed (56.16, 10.2107);
+			AppHost.WaitFor (() => Title ("btnAddress") == "Mejlgade i 8000 Aarhus C");
 		}
 
 		[Fact]
@@ -186,6 +189,8 @@ namespace VELSARA.Tests
 			Tap ("btn113Call");
 			AppHost.WaitFor (() => Opened ("tel:113"));
 			AppHost.OnMain (() => {
+				GC.Collect ();
+				GC.WaitForPendingFinalizers ();
 				CTCallCenter.FeedCall (CTCall.StateDisconnected);
 				Assert.Equal (1, AppDelegate.NetComm.TrackingSendIntervalSec);
 				Assert.Equal (PositionType.Emergency, Get<int> ("positionType"));
@@ -261,6 +266,14 @@ namespace VELSARA.Tests
 				Assert.Equal (0.0, NetworkComm.TORDAVANProxyRequestTimeLimit);
 				Assert.Null (Get<CLLocationManager> ("locationManager"));
 				UIApplication.SharedApplication.EnterForeground ();
+				// A second return is handled once too: the observers are not added again.
+				var output = new System.IO.StringWriter ();
+				var stdout = Console.Out;
+				Console.SetOut (output);
+				UIApplication.SharedApplication.EnterBackground ();
+				UIApplication.SharedApplication.EnterForeground ();
+				Console.SetOut (stdout);
+				Assert.Equal (2, output.ToString ().Split ("Entered Foreground occurred").Length);
 			});
 			AppHost.WaitFor (() => Title ("btnAddress") == "Side Street i 1000 Town");
 

@@ -200,6 +200,8 @@ namespace VELSARA.Tests
 			// (No heading is fed: a heading fed once stays with the phone, and the info screen's tests expect none.)
 			Feed (58.5, 10.7522);
 			Assert.Equal (0, StateManager.PoiHeading, 6);
+			// Not moved, with no valid altitude (vertical accuracy -1): the updates go on, so the next fix comes.
+			CLLocationManager.FeedLocation (new CLLocation (new CLLocationCoordinate2D (58.5, 10.7522), 0, 5, -1, 0, 0, (NSDate)DateTime.Now));
 			CLGeocoder.AddPlace (new CLCircularRegion (new CLLocationCoordinate2D (60.5, 10.7522), 100, "x"), "Storgata", "1", "2815", "Gjøvik");
 			Feed (60.5, 10.7522);
 			Assert.Equal (180, StateManager.PoiHeading, 6);
@@ -207,6 +209,8 @@ namespace VELSARA.Tests
 			Assert.Equal (59.9139, StateManager.MapCamera.Target.Latitude);
 			Assert.Equal (new[] { "Telia", "242", "02" }, new[] { StateManager.CarrierName, StateManager.CarrierMCC, StateManager.CarrierMNC });
 
+			GC.Collect ();
+			GC.WaitForPendingFinalizers ();
 			CTCallCenter.FeedCall (CTCall.StateDialing);
 			Assert.True (StateManager.IsInCall);
 			CTCallCenter.FeedCall (CTCall.StateDisconnected);
@@ -218,6 +222,19 @@ namespace VELSARA.Tests
 			Feed (60.5, 10.7522, 0.5);
 			Feed (61, 10, wait: false);
 			AppHost.OnMain (() => Assert.Equal (60.5, PositionTracking.Shared.Location.Location.Coordinate.Latitude));
+		}
+
+		[Fact]
+		public void WithNoCarrierYetTheLoadingHudShowsUntilTheCarrierComes ()
+		{
+			CTTelephonyNetworkInfo.RemoveCarrier ();
+			var vc = Open ();
+			bool Loading () => vc.View.Subviews.OfType<MBProgressHUD.MTMBProgressHUD> ().Any ();
+			AppHost.WaitFor (Loading);
+			GC.Collect ();
+			GC.WaitForPendingFinalizers ();
+			CTTelephonyNetworkInfo.FeedCarrier ("Telia", "242", "02");
+			AppHost.WaitFor (() => !Loading ());
 		}
 
 		[Fact]
