@@ -6,7 +6,7 @@ namespace VELSARA
 {
 	public partial class MainViewController
 	{
-		/// <summary>Opens the member screen; MemberViewController hides it once a registration starts.</summary>
+		/// <summary>Opens the member screen; MemberViewController hides it once a registration succeeds.</summary>
 		[Outlet]
 		public UIButton btnMember { get; set; }
 

@@ -38,7 +38,6 @@ namespace Foundation
 	{
 		GCHandle handle;
 		bool disposed;
-		Dictionary<string, NSObject> values;
 
 		public NSObject ()
 		{
@@ -74,20 +73,13 @@ namespace Foundation
 			}
 		}
 
-		/// <summary>Key-value coding: keeps what is set; an unknown key fails as on iOS.</summary>
-		public virtual void SetValueForKey (NSObject value, NSString key)
-		{
-			lock (this)
-				(values ??= new Dictionary<string, NSObject> ())[key] = value;
-		}
+		/// <summary>Key-value coding: a plain object has no keys, so any key fails as on iOS (the dictionaries override these).</summary>
+		public virtual void SetValueForKey (NSObject value, NSString key) => throw UndefinedKey ("setValue:forUndefinedKey:", key);
 
-		public virtual NSObject ValueForKey (NSString key)
-		{
-			lock (this)
-				if (values != null && values.TryGetValue (key, out var value))
-					return value;
-			throw new InvalidOperationException ("[" + GetType ().Name + " valueForUndefinedKey:]: this class is not key value coding-compliant for the key " + key + ".");
-		}
+		public virtual NSObject ValueForKey (NSString key) => throw UndefinedKey ("valueForUndefinedKey:", key);
+
+		Exception UndefinedKey (string selector, NSString key) =>
+			new InvalidOperationException ("[" + GetType ().Name + " " + selector + "]: this class is not key value coding-compliant for the key " + key + ".");
 
 		/// <summary>Runs the action on the main thread and waits for it (at once when called on the main thread).</summary>
 		public void InvokeOnMainThread (Action action) => MainLoop.Invoke (action);
