@@ -24,7 +24,7 @@ namespace VELSARA
 
 		// The glow timer exists from the start, because the buttons stop it before the screen has set it up.
 		System.Timers.Timer timers = new System.Timers.Timer(500);
-		System.Timers.Timer timersMytta;
+		System.Timers.Timer noRingingButtonGlowTimer;
 		bool glowOnOff;
 		bool glowEmailOnOffRepeater;
 

@@ -24,10 +24,10 @@ namespace VELSARA
 		int gpsProblemCounter;
 		CLLocationCoordinate2D prevCoordinate;
 		MKMapPoint point2;
-		double point2_magic68_ifenough_distanceBetweenCurrentPositionAndStartLocation;
+		double distanceFromAddressCoordinate;
 
 		/// <summary>The place whose address was looked up last; a move is measured from it.</summary>
-		CLLocationCoordinate2D bestStandortEver;
+		CLLocationCoordinate2D addressCoordinate;
 		/// <summary>The move, in metres, after which the address counts as changed.</summary>
 		readonly double neededAccuracyConstant = 50;
 
@@ -115,7 +115,7 @@ namespace VELSARA
 			this.labTimeSmall.Text = DateTime.Now.ToString("HH:mm:ss");
 		}
 
-		double ConvertMapPointsToMetersLatitudeMultipliedWithMagicNumber(MKMapPoint point, CLLocationCoordinate2D start)
+		double ConvertMapPointsToMeters(MKMapPoint point, CLLocationCoordinate2D start)
 		{
 			var startPoint = MKMapPoint.FromCoordinate(start);
 			double mapPoints = Math.Sqrt(Math.Pow(point.X - startPoint.X, 2) + Math.Pow(point.Y - startPoint.Y, 2));
@@ -133,9 +133,9 @@ namespace VELSARA
 		/// </summary>
 		void GeoCoder_ReverseGeocodeCompletion()
 		{
-			this.bestStandortEver = this.currentCoordinate;
+			this.addressCoordinate = this.currentCoordinate;
 			MyLog.Debug(this.TAG + "Address lookup " + this.getAddressAttempts);
-			new CLGeocoder().ReverseGeocodeLocation(new CLLocation(this.bestStandortEver.Latitude, this.bestStandortEver.Longitude), this.GeocodeCompleteHandler);
+			new CLGeocoder().ReverseGeocodeLocation(new CLLocation(this.addressCoordinate.Latitude, this.addressCoordinate.Longitude), this.GeocodeCompleteHandler);
 		}
 
 		/// <summary>After a failed lookup, the next position looks the address up again; with no position yet, it shows as unknown.</summary>

@@ -403,17 +403,17 @@ namespace VELSARA
 			this.timers.AutoReset = true;
 			this.timers.Start();
 
-			this.timersMytta = new System.Timers.Timer(4000);
-			this.timersMytta.Elapsed += this.GPSTickAndToggleNoRingingButtonGlow;
-			this.timersMytta.Enabled = true;
-			this.timersMytta.AutoReset = false;
+			this.noRingingButtonGlowTimer = new System.Timers.Timer(4000);
+			this.noRingingButtonGlowTimer.Elapsed += this.GPSTickAndToggleNoRingingButtonGlow;
+			this.noRingingButtonGlowTimer.Enabled = true;
+			this.noRingingButtonGlowTimer.AutoReset = false;
 		}
 
 		void KillGlowTimers()
 		{
 			MyLog.Write("*** KillGlowTimers ***");
 			this.timers.Stop();
-			this.timersMytta.Stop();
+			this.noRingingButtonGlowTimer.Stop();
 		}
 
 		void RedTextGlow(UIView target)
@@ -951,7 +951,7 @@ namespace VELSARA
 			// A known address is kept until the position has moved significantly from where it
 			// was looked up. Setting address to null, as ResetGPSVariables does, forces a new
 			// reverse geocode.
-			if (this.address != null && this.point2_magic68_ifenough_distanceBetweenCurrentPositionAndStartLocation <= this.neededAccuracyConstant)
+			if (this.address != null && this.distanceFromAddressCoordinate <= this.neededAccuracyConstant)
 			{
 				MyLog.Debug(this.TAG + "Address decided earlier. Display again. NOT do some GeoCoder_ReverseGeocodeCompletion");
 			}
@@ -996,7 +996,7 @@ namespace VELSARA
 				var address = string.IsNullOrEmpty((streetNumber == null) ? (areaOfInterest ?? p.Thoroughfare) : p.Thoroughfare) ? null : p.Thoroughfare;
 				var area = p.PostalCode + " " + p.Locality;
 
-				this.addressDisplay = address + ", " + this.point2_magic68_ifenough_distanceBetweenCurrentPositionAndStartLocation + " m"; 
+				this.addressDisplay = address + ", " + this.distanceFromAddressCoordinate + " m"; 
 
 				MyLog.Info(this.TAG + "Placemark count: " + placemarks.Length + " address: " + address + ", area: " + area + ". First: " + placemarks[0].PostalCode);
 
@@ -1043,11 +1043,11 @@ namespace VELSARA
 			this.point2 = MKMapPoint.FromCoordinate(this.prevCoordinate);
 			MyLog.Debug(this.TAG + "POINT2-HCA " + this.point2.X + "," + this.point2.Y);
 
-			this.point2_magic68_ifenough_distanceBetweenCurrentPositionAndStartLocation = this.ConvertMapPointsToMetersLatitudeMultipliedWithMagicNumber(this.point2, this.bestStandortEver);
-			MyLog.Debug(this.TAG + "GPS Accuracy " + this.point2_magic68_ifenough_distanceBetweenCurrentPositionAndStartLocation);
+			this.distanceFromAddressCoordinate = this.ConvertMapPointsToMeters(this.point2, this.addressCoordinate);
+			MyLog.Debug(this.TAG + "GPS Accuracy " + this.distanceFromAddressCoordinate);
 
 			// Change address ony if significant change
-			if (this.address == null || this.point2_magic68_ifenough_distanceBetweenCurrentPositionAndStartLocation > this.neededAccuracyConstant)
+			if (this.address == null || this.distanceFromAddressCoordinate > this.neededAccuracyConstant)
 			{
 				this.UpdateAddress();
 			}
@@ -1070,7 +1070,7 @@ namespace VELSARA
 			this.mapIsAlreadyDisplayed = true;
 			MKMapView normalView = this.hiddenMapView;
 
-			normalView.SetRegion(MKCoordinateRegion.FromDistance(bestStandortEver, TORDAVANConfig.MAP_ZOOM_WITH_OVERLAY_ON, TORDAVANConfig.MAP_ZOOM_WITH_OVERLAY_ON), true);
+			normalView.SetRegion(MKCoordinateRegion.FromDistance(addressCoordinate, TORDAVANConfig.MAP_ZOOM_WITH_OVERLAY_ON, TORDAVANConfig.MAP_ZOOM_WITH_OVERLAY_ON), true);
 
 		}
 
@@ -1078,7 +1078,7 @@ namespace VELSARA
 		{
 			MyLog.Debug(" * * * * zoom 2");
 			this.GotoMemberIfNotDecidedYet();
-			this.mapMapView.SetCenterCoordinate(this.bestStandortEver, false);
+			this.mapMapView.SetCenterCoordinate(this.addressCoordinate, false);
 			this.prefetchInProgress = false;
 
 			if (!this.viewOverMapTop.Hidden)
