@@ -70,12 +70,6 @@ namespace VELSARA
 			get { return this.mapMapView != null && this.GPSIsOperatingNormally; }
 		}
 
-		/// <summary>The map that the startup zoom works on is the one SetupMap makes.</summary>
-		MKMapView hiddenMapView
-		{
-			get { return this.mapMapView; }
-		}
-
 		/// <summary>The accuracy the location manager works at (10 m in normal mode); none while it is dropped.</summary>
 		double CurrentAccuracy
 		{

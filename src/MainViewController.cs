@@ -105,7 +105,7 @@ namespace VELSARA
 				bool decidedServer = await AppDelegate.NetComm.GetQuadaToCallsStatus();
 				if (decidedServer)
 				{
-					if (TORDAVANConfig.Instance.CustomSecurityNumber != null)
+					if (TORDAVANConfig.Instance.CustomEmergencyNumber != null)
 					{
 						this.SetQuadaToCallsTORDAVANStatus();
 					}
@@ -527,7 +527,7 @@ namespace VELSARA
 			{
 				// Moves the limit one timeout window past now before the request goes out. Every
 				// failure path below puts it back to 0.0.
-				NetworkComm.TORDAVANProxyRequestTimeLimit = new TimeSpan(DateTime.Now.Ticks).TotalSeconds + (double)(TORDAVANConfig.TORDAVAN_REQUEST_TIMEOUT_IN_SECONDS);
+				NetworkComm.TORDAVANProxyRequestTimeLimit = new TimeSpan(DateTime.Now.Ticks).TotalSeconds + TORDAVANConfig.TORDAVAN_REQUEST_TIMEOUT_IN_SECONDS;
 				bool ok = false;
 				// ok only becomes true if the callback reports success before the await finishes.
 				// If the callback never runs, ok stays false and the alarm centre number is
@@ -647,7 +647,7 @@ namespace VELSARA
 			MyLog.Debug(this.TAG + "Add the number " + emergencyNumber + " to address book ");
 
 			// add entry to address book received from server
-			PersonController.Instance.AddPersonToAddressBook("Emergency number", emergencyNumber);
+			PersonController.Instance.AddPersonToAddressBook(PersonController.EMERGENCY_CONTACT_NAME, emergencyNumber);
 			PersonController.NrdbEmergencyServerPerson = PersonController.Instance.GetPersonFromAddressBookByNumber(emergencyNumber);
 
 			AppDelegate.NetComm.SetTORDAVANProxyAlarmCentralEmergencyNumber(emergencyNumber);
@@ -1068,9 +1068,8 @@ namespace VELSARA
 			MyLog.Debug(" * * * * zoom 1");
 			this.centeringAfterNextGPSUpdate = false; //don't center when showing animation view
 			this.mapIsAlreadyDisplayed = true;
-			MKMapView normalView = this.hiddenMapView;
 
-			normalView.SetRegion(MKCoordinateRegion.FromDistance(addressCoordinate, TORDAVANConfig.MAP_ZOOM_WITH_OVERLAY_ON, TORDAVANConfig.MAP_ZOOM_WITH_OVERLAY_ON), true);
+			this.mapMapView.SetRegion(MKCoordinateRegion.FromDistance(addressCoordinate, TORDAVANConfig.MAP_ZOOM_WITH_OVERLAY_ON, TORDAVANConfig.MAP_ZOOM_WITH_OVERLAY_ON), true);
 
 		}
 

@@ -87,12 +87,6 @@ namespace VELSARA.Core
 			set { Defaults.SetString(value, "CustomEmergencyNumber"); }
 		}
 
-		/// <summary>The custom emergency number under the name the main screen asks for.</summary>
-		public string CustomSecurityNumber
-		{
-			get { return this.CustomEmergencyNumber; }
-		}
-
 		/// <summary>The custom emergency number that the last change replaced.</summary>
 		public string EarlierAssignedCustomEmergencyNumber
 		{
