@@ -168,22 +168,22 @@ namespace VELSARA
             get { return current; }
         }
 
-        public UIBackgroundTaskIdentifier BackgroundTask { get; private set; }
+        public nint BackgroundTask { get; private set; }
 
         /// <summary>
         /// Asks iOS for time to run on in the background; the task ends when the time is up or on EndBackgroundTask.
         /// </summary>
         public void RegisterBackgroundTask()
         {
-            BackgroundTask = (UIBackgroundTaskIdentifier)(long)UIApplication.SharedApplication.BeginBackgroundTask(EndBackgroundTask);
+            BackgroundTask = UIApplication.SharedApplication.BeginBackgroundTask(EndBackgroundTask);
         }
 
         public void EndBackgroundTask()
         {
             var task = BackgroundTask;
-            BackgroundTask = UIBackgroundTaskIdentifier.Invalid;
-            if (task != UIBackgroundTaskIdentifier.Invalid)
-                UIApplication.SharedApplication.EndBackgroundTask((nint)(long)task);
+            BackgroundTask = UIApplication.BackgroundTaskInvalid;
+            if (task != UIApplication.BackgroundTaskInvalid)
+                UIApplication.SharedApplication.EndBackgroundTask(task);
         }
 
         /// <summary>

@@ -355,7 +355,7 @@ namespace VELSARA
 				{
 					// Starts a background task only when none is registered, so each update does
 					// not open another one.
-					if (AppDelegate.Shared.BackgroundTask == UIBackgroundTaskIdentifier.Invalid)
+					if (AppDelegate.Shared.BackgroundTask == UIApplication.BackgroundTaskInvalid)
 						AppDelegate.Shared.RegisterBackgroundTask();
 
                         // lastCoord is read before the fields shift, so it is the previous fix, and

@@ -129,6 +129,9 @@ namespace UIKit
 		/// runs out, its expiration handler is not called, and ending it releases nothing.</summary>
 		public nint BeginBackgroundTask (Action expirationHandler) => ++lastBackgroundTask;
 
+		/// <summary>The identifier that is no background task (iOS's UIBackgroundTaskInvalid).</summary>
+		public static nint BackgroundTaskInvalid => 0;
+
 		public void EndBackgroundTask (nint taskId) { }
 
 		/// <summary>iOS asks the user once and answers the delegate with the settings; the user here allows them.</summary>
