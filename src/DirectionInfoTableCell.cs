@@ -96,10 +96,10 @@ namespace VELSARA
 					}
 
 					// Draw direction..
-					var drawDirection0 = new NSA113_DrawDirection2(imgImage, new CGSize(50, 50), "VELSARA/arrowLine.png", depAngle, deviceAngle, false, true);
+					new NSA113_DrawDirection2(imgImage, new CGSize(50, 50), "VELSARA/arrowLine.png", depAngle, deviceAngle, false, true);
 					// Two layers are drawn: a line toward the departure point and an arrow toward
 					// the target, each offset by the device heading.
-					var drawDirection1 = new NSA113_DrawDirection2(imgImage, new CGSize(50, 50), "VELSARA/arrowUp.png", angle, deviceAngle, false, (UIStatics.compassArrow > 0));
+					new NSA113_DrawDirection2(imgImage, new CGSize(50, 50), "VELSARA/arrowUp.png", angle, deviceAngle, false, (UIStatics.compassArrow > 0));
 				}
 			}
 		}

@@ -21,8 +21,7 @@ namespace VELSARA.iOS.Extension
 
             // Clips the subviews and contents to the rounded corners.
             layer.MasksToBounds = true;
-            var flg = lineColor.CGColor;
-            layer.BorderColor = flg;       
+            layer.BorderColor = lineColor.CGColor;
         }
 
 
