@@ -905,12 +905,12 @@ namespace VELSARA
                     // requested; otherwise When-In-Use.
                     if (authStatus == CLAuthorizationStatus.Denied || authStatus == CLAuthorizationStatus.NotDetermined || authStatus == CLAuthorizationStatus.Restricted)
                     {
-                        locationService.oMan.RequestAlwaysAuthorization();
+                        locationService.LocationManager.RequestAlwaysAuthorization();
 
                     }
                     else
                     {
-                        locationService.oMan.RequestWhenInUseAuthorization();
+                        locationService.LocationManager.RequestWhenInUseAuthorization();
                     }
                 }
 		}

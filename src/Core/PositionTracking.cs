@@ -12,7 +12,7 @@ namespace VELSARA.Core
 	}
 
 	/// <summary>
-	/// The app's location service: the one location manager (LocationManager, also called oMan), the last
+	/// The app's location service: the one location manager (LocationManager), the last
 	/// position it gave, the bearing to a site, and reverse geocoding.
 	/// </summary>
 	public class LocationService
@@ -35,11 +35,6 @@ namespace VELSARA.Core
 				if (manager != null)
 					manager.LocationsUpdated += OnLocationsUpdated;
 			}
-		}
-
-		public CLLocationManager oMan
-		{
-			get { return LocationManager; }
 		}
 
 		void OnLocationsUpdated(object sender, CLLocationsUpdatedEventArgs e)
