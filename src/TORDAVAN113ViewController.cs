@@ -257,14 +257,14 @@ namespace VELSARA
             }
 		}
 
-		private void TelephoneProviderUpdatedEvent(CTCarrier call)
+		private void TelephoneProviderUpdatedEvent(CTCarrier carrier)
 		{
 		    CheckCanPlaceCall();
 
-			StateManager.CarrierCode = call.CarrierName;
+			StateManager.CarrierName = carrier.CarrierName;
 			// A missing country or network code is stored as "0" rather than null.
-			StateManager.CarrierMCC = call.MobileCountryCode ?? "0";
-			StateManager.CarrierMNC = call.MobileNetworkCode ?? "0";
+			StateManager.CarrierMCC = carrier.MobileCountryCode ?? "0";
+			StateManager.CarrierMNC = carrier.MobileNetworkCode ?? "0";
 
 			ui(() => myTableView.ReloadData());
 		}
@@ -942,13 +942,13 @@ namespace VELSARA
 			locationService.PositionsChanged -= OnGPSChange;
 			locationService.PositionsChanged += OnGPSChange;
 
-			var call = new CTTelephonyNetworkInfo().SubscriberCellularProvider ?? new CTCarrier();
+			var carrier = new CTTelephonyNetworkInfo().SubscriberCellularProvider ?? new CTCarrier();
 
 			// On the simulator a missing carrier value keeps the previous one; on a device it
 			// becomes "Unknown" or "0".
-			StateManager.CarrierName = call.CarrierName ?? (StateManager.IsSimulator ? StateManager.CarrierName : "Unknown");
-			StateManager.CarrierMCC = call.MobileCountryCode ?? (StateManager.IsSimulator ? StateManager.CarrierMCC : "0");
-			StateManager.CarrierMNC = call.MobileNetworkCode ?? (StateManager.IsSimulator ? StateManager.CarrierMNC : "0");
+			StateManager.CarrierName = carrier.CarrierName ?? (StateManager.IsSimulator ? StateManager.CarrierName : "Unknown");
+			StateManager.CarrierMCC = carrier.MobileCountryCode ?? (StateManager.IsSimulator ? StateManager.CarrierMCC : "0");
+			StateManager.CarrierMNC = carrier.MobileNetworkCode ?? (StateManager.IsSimulator ? StateManager.CarrierMNC : "0");
 
 
 

@@ -23,15 +23,6 @@ namespace VELSARA.Core
 
 		public static string CarrierName { get; set; }
 
-		/// <summary>
-		/// The carrier name, under the name the carrier update writes it.
-		/// </summary>
-		public static string CarrierCode
-		{
-			get { return CarrierName; }
-			set { CarrierName = value; }
-		}
-
 		public static string CarrierMCC { get; set; }
 		public static string CarrierMNC { get; set; }
 		public static bool IsInCall { get; set; }
