@@ -155,7 +155,7 @@ namespace VELSARA
 
         private void SetupTable()
 		{
-            myTableView.Source = new TORDAVAN113TableViewSource(this, (int)StateManager.RightSideState);
+            myTableView.Source = new TORDAVAN113TableViewSource(this, StateManager.RightSideState);
 			myTableView.RowHeight = 80;
 			myTableView.ReloadData();
 
@@ -780,7 +780,7 @@ namespace VELSARA
 		{
 		    localNotification.HasAction = true;
 		    localNotification.ApplicationIconBadgeNumber = 1;
-		    localNotification.FireDate = (NSDate)NSDate.FromTimeIntervalSinceNow(addSeconds);
+		    localNotification.FireDate = NSDate.FromTimeIntervalSinceNow(addSeconds);
             localNotification.Category = ProjectConstants.NotificationLocalIdentifierWarningCallCenter;
 			// Existing user-info keys are kept; only the app notification key is added or
 			// overwritten.
