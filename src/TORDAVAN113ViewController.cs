@@ -155,7 +155,7 @@ namespace VELSARA
 
         private void SetupTable()
 		{
-            myTableView.Source = new TORDAVAN113TableViewSource(this, (int)StateManager.RightSideState);
+            myTableView.Source = new TORDAVAN113TableViewSource(this, StateManager.RightSideState);
 			myTableView.RowHeight = 80;
 			myTableView.ReloadData();
 
@@ -257,14 +257,14 @@ namespace VELSARA
             }
 		}
 
-		private void TelephoneProviderUpdatedEvent(CTCarrier call)
+		private void TelephoneProviderUpdatedEvent(CTCarrier carrier)
 		{
 		    CheckCanPlaceCall();
 
-			StateManager.CarrierCode = call.CarrierName;
+			StateManager.CarrierName = carrier.CarrierName;
 			// A missing country or network code is stored as "0" rather than null.
-			StateManager.CarrierMCC = call.MobileCountryCode ?? "0";
-			StateManager.CarrierMNC = call.MobileNetworkCode ?? "0";
+			StateManager.CarrierMCC = carrier.MobileCountryCode ?? "0";
+			StateManager.CarrierMNC = carrier.MobileNetworkCode ?? "0";
 
 			ui(() => myTableView.ReloadData());
 		}
@@ -780,7 +780,7 @@ namespace VELSARA
 		{
 		    localNotification.HasAction = true;
 		    localNotification.ApplicationIconBadgeNumber = 1;
-		    localNotification.FireDate = (NSDate)NSDate.FromTimeIntervalSinceNow(addSeconds);
+		    localNotification.FireDate = NSDate.FromTimeIntervalSinceNow(addSeconds);
             localNotification.Category = ProjectConstants.NotificationLocalIdentifierWarningCallCenter;
 			// Existing user-info keys are kept; only the app notification key is added or
 			// overwritten.
@@ -905,12 +905,12 @@ namespace VELSARA
                     // requested; otherwise When-In-Use.
                     if (authStatus == CLAuthorizationStatus.Denied || authStatus == CLAuthorizationStatus.NotDetermined || authStatus == CLAuthorizationStatus.Restricted)
                     {
-                        locationService.oMan.RequestAlwaysAuthorization();
+                        locationService.LocationManager.RequestAlwaysAuthorization();
 
                     }
                     else
                     {
-                        locationService.oMan.RequestWhenInUseAuthorization();
+                        locationService.LocationManager.RequestWhenInUseAuthorization();
                     }
                 }
 		}
@@ -942,13 +942,13 @@ namespace VELSARA
 			locationService.PositionsChanged -= OnGPSChange;
 			locationService.PositionsChanged += OnGPSChange;
 
-			var call = new CTTelephonyNetworkInfo().SubscriberCellularProvider ?? new CTCarrier();
+			var carrier = new CTTelephonyNetworkInfo().SubscriberCellularProvider ?? new CTCarrier();
 
 			// On the simulator a missing carrier value keeps the previous one; on a device it
 			// becomes "Unknown" or "0".
-			StateManager.CarrierName = call.CarrierName ?? (StateManager.IsSimulator ? StateManager.CarrierName : "Unknown");
-			StateManager.CarrierMCC = call.MobileCountryCode ?? (StateManager.IsSimulator ? StateManager.CarrierMCC : "0");
-			StateManager.CarrierMNC = call.MobileNetworkCode ?? (StateManager.IsSimulator ? StateManager.CarrierMNC : "0");
+			StateManager.CarrierName = carrier.CarrierName ?? (StateManager.IsSimulator ? StateManager.CarrierName : "Unknown");
+			StateManager.CarrierMCC = carrier.MobileCountryCode ?? (StateManager.IsSimulator ? StateManager.CarrierMCC : "0");
+			StateManager.CarrierMNC = carrier.MobileNetworkCode ?? (StateManager.IsSimulator ? StateManager.CarrierMNC : "0");
 
 
 
