@@ -934,9 +934,7 @@ namespace VELSARA
 				StateManager.NLGPSDetails = locationService.Location;
 
 			}
-			var current = e.Locations.LastOrDefault();
-
-			nextLocation = current;
+			nextLocation = e.Locations.LastOrDefault();
 
 			// Removing before adding keeps a single subscription across repeated location updates.
 			locationService.PositionsChanged -= OnGPSChange;
